@@ -1,7 +1,7 @@
 using System;
 using PSSCommon;
 using Sce.PlayStation.Core;
-using Assets;
+using static Ingots.Assets;
 
 namespace Ingots
 {
@@ -73,7 +73,7 @@ namespace Ingots
 			
 			GameScene gameScene = HSScene.GetActiveScene() as GameScene;
 			// Quest games only: a black 30x30 quad at backPolyPos goes behind the mesh.
-			if (gameScene != null && gameScene.GameParams.gameType == GameType.Quest) {
+			if (gameScene != null && gameScene.GameParams.gameType == GameScene.GameType.Story) {
 				// draw the black background to cover the test pattern
 				Matrix4 test_m = Matrix4.Translation(backPolyPos);
 				DrawingTools.Draw3DQuad(test_m, new Vector2(30,30), Common.BlackTexture, uint.MaxValue);

@@ -470,7 +470,7 @@ namespace Ingots {
 				gamePaused	= false;
 				tutorialDone = true;
 			};
-			tutorialMenu.TransitionIn( (TutorialMenu.TutorialType)(TutorialMenu.TutorialType.Quest_1 + stageIndex), GameParams );
+			tutorialMenu.TransitionIn( (TutorialMenu.TutorialType)(TutorialMenu.TutorialType.StageTutorial0 + stageIndex), GameParams );
 			
 			State		= FlowState.IntroTutorial;
 		}
@@ -1708,7 +1708,7 @@ namespace Ingots {
 				else
 				{
 					returnState	= GameState.Current.scoreAttackHiscores[0].score > 0
-						? MenuScene.MenuState.Hiscores
+						? MenuScene.MenuState.ScoreAttackHiscores
 						: MenuScene.MenuState.MainMenu;
 				}
 				break;
@@ -1735,7 +1735,7 @@ namespace Ingots {
 						{
 							if( ShouldShowVaultEnding( i ) )
 							{
-								returnState	= MenuScene.MenuState.QuestBonus1Clear + i;
+								returnState	= MenuScene.MenuState.Vault0Clear + i;
 								break;
 							}
 						}

@@ -1,7 +1,7 @@
 using System;
 using PSSCommon;
 using Sce.PlayStation.Core;
-using Assets;
+using static Ingots.Assets;
 
 
 namespace Ingots

@@ -3,7 +3,7 @@ using System.Linq;
 using Sce.PlayStation.Core.Graphics;
 using Sce.PlayStation.Core;
 using PSSCommon;
-using Assets;
+using static Ingots.Assets;
 
 namespace Ingots
 {

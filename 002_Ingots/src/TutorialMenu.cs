@@ -253,7 +253,7 @@ namespace Ingots {
 		public override void TransitionIn() {
 			TransitionIn(TutorialType.GamePlay, null);
 		}
-		public void TransitionIn(TutorialType type, GameScene.GameParameters forGameParams) {
+		public void TransitionIn(TutorialType type, GameScene.GameParameters forGameParams = null) {
 			// Reset on every entry. Callers that come from the tutorials list must set it after
 			// calling this.
 			FromTutorials = false;

@@ -1,5 +1,6 @@
 using System;
 using Sce.PlayStation.Core;
+using PSSCommon;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using PSSCommon;
 using Sce.PlayStation.Core;
@@ -208,6 +209,41 @@ namespace Ingots
 			return strout.ToString();
 		}
 		
+		/// <summary>
+		/// Breaks each line at spaces so that no line is wider than width; a word wider than width
+		/// on its own is broken between glyphs, keeping a [TAG] whole.
+		/// </summary>
+		public static string[] WordWrapText( string[] inLines, SimpleFont font, float scale, float width )
+		{
+			List<string> outLines = new List<string>();
+			foreach( string inLine in inLines )
+			{
+				string line = "";
+				foreach( string word in inLine.Split( ' ' ) )
+				{
+					string test = ( line.Length == 0 ) ? word : line + " " + word;
+					if( line.Length > 0 && font.GetTextExtents( test, scale, 1 ).X > width )
+					{
+						outLines.Add( line );
+						test = word;
+					}
+					while( GetActualLineLength( test ) > 1 && font.GetTextExtents( test, scale, 1 ).X > width )
+					{
+						int glyphs = GetActualLineLength( test ) - 1;
+						while( glyphs > 1 && font.GetTextExtents( SubstringIncludingGlyphs( test, 0, glyphs ), scale, 1 ).X > width )
+						{
+							glyphs --;
+						}
+						outLines.Add( SubstringIncludingGlyphs( test, 0, glyphs ) );
+						test = SubstringIncludingGlyphs( test, glyphs, GetActualLineLength( test ) - glyphs );
+					}
+					line = test;
+				}
+				outLines.Add( line );
+			}
+			return outLines.ToArray();
+		}
+
 		public static string[] WordWrapText( string inText, SimpleFont font, float scale, float width )
 		{
 			return WordWrapText( inText.Split( new char[] { '\n', '\r' } ), font, scale, width );
