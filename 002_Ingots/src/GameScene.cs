@@ -214,7 +214,7 @@ namespace Ingots {
 			}
 			
 			// Story stages 0 to 15 each open with their own tutorial, found by offsetting from
-			// Quest_1.
+			// StageTutorial0.
 			if( GameParams.gameType == GameType.Story && GameParams.StageIndex <= 15 )
 			{
 				ShowIntroTutorial();

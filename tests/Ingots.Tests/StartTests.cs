@@ -1,0 +1,30 @@
+using System.Diagnostics;
+using PSSCommon;
+using Xunit;
+
+namespace Ingots.Tests
+{
+	public class StartTests
+	{
+		[Fact]
+		public void TheBootSplashHandsOverToTheMainMenuWithTheSaveLoaded()
+		{
+			Game.FreshStart();
+			HSScene.SetActiveScene(new BootSequenceScene());
+			Stopwatch clock = Stopwatch.StartNew();
+			while (Game.Scene<MenuScene>() == null && clock.Elapsed.TotalSeconds < 10)
+			{
+				Game.Frames(1);
+				System.Threading.Thread.Sleep(5);
+			}
+			Assert.InRange(clock.Elapsed.TotalSeconds, 3, 10);
+			Game.Frames(60);
+
+			Assert.NotNull(GameState.Current);
+			Assert.True(Game.Button("%QUICK_PLAY%").visible);
+			Assert.True(Game.Button("%QUEST_MODE%").visible);
+			Assert.True(Game.Button("%PUZZLE_MODE%").visible);
+			Assert.Contains(DrawLog.Entries, e => e.StartsWith("image OptionsIcon.png"));
+		}
+	}
+}
