@@ -140,7 +140,13 @@ namespace PSSCommon
 		List<Entity> SortedForRender()
 		{
 			List<Entity> list = AllEntities;
-			foreach (Entity e in list) e.UpdateRenderSortKey();
+			foreach (Entity e in list)
+			{
+				// An actor's key starts each frame as its distance from the camera; UI entities keep theirs.
+				Actor actor = e as Actor;
+				if (actor != null && Camera.GetActiveCamera() != null) actor.RenderSortKey = (actor.Matrix.AxisW - Camera.GetActiveCamera().Position).Length();
+				e.UpdateRenderSortKey();
+			}
 			// Stable sort: descending key, so a lower key is drawn later (on top).
 			return list.Select((e, i) => new { e, i }).OrderByDescending(x => x.e.RenderSortKey).ThenBy(x => x.i).Select(x => x.e).ToList();
 		}
