@@ -121,6 +121,7 @@ namespace Ingots
 						}
 						GetTutorialMenu().TransitionIn(TutorialMenu.TutorialType.GamePlay);
 						GameState.Current.shownScoreAttackTutorial = true;
+						GameState.SaveGameData();
 					} else {
 						if (GameState.Current.scoreAttackHiscores[0].score != 0) {
 							hiscoreDisplayMenu.TransitionIn(-1);
