@@ -19,9 +19,9 @@ namespace PSSCommon
 			return string.Format("({0:0},{1:0})-({2:0},{3:0})", Math.Min(min.X, max.X), Math.Min(min.Y, max.Y), Math.Max(min.X, max.X), Math.Max(min.Y, max.Y));
 		}
 
-		public static void Image(HSTexture tex, Vector2 min, Vector2 max)
+		public static void Image(HSTexture tex, Vector2 min, Vector2 max, string region = "")
 		{
-			Entries.Add("image " + (tex == null ? "(none)" : tex.Name) + " " + Rect(min, max));
+			Entries.Add("image " + (tex == null ? "(none)" : tex.Name) + region + " " + Rect(min, max));
 		}
 
 		public static void Text(string text, Vector2 min, Vector2 max)
@@ -29,8 +29,9 @@ namespace PSSCommon
 			Entries.Add("text \"" + text.Replace("\n", "\\n") + "\" " + Rect(min, max));
 		}
 
-		/// <summary>A quad of the given size centred on the matrix's origin, projected to the screen.</summary>
-		public static void Image3D(HSTexture tex, Matrix4 m, Vector2 size)
+		/// <summary>A quad of the given size centred on the matrix's origin, projected to the screen;
+		/// a part of the texture is named by its first texture coordinate.</summary>
+		public static void Image3D(HSTexture tex, Matrix4 m, Vector2 size, Vector2 uv0 = new Vector2(), Vector2 uv1 = new Vector2())
 		{
 			Camera cam = Camera.GetActiveCamera();
 			if (cam == null) return;
@@ -42,7 +43,7 @@ namespace PSSCommon
 				min = min.Min(p);
 				max = max.Max(p);
 			}
-			Image(tex, min, max);
+			Image(tex, min, max, uv0 == Vector2.Zero && (uv1 == Vector2.One || uv1 == Vector2.Zero) ? "" : string.Format("@{0:0.###},{1:0.###}", uv0.X, uv0.Y));
 		}
 	}
 
@@ -77,7 +78,7 @@ namespace PSSCommon
 
 		public static void Draw3DCube(Matrix4 m, Vector3 size, HSTexture tex, uint colour, Vector2 uv0, Vector2 uv1)
 		{
-			DrawLog.Image3D(tex, m, size.Xy);
+			DrawLog.Image3D(tex, m, size.Xy, uv0, uv1);
 		}
 	}
 
