@@ -433,7 +433,9 @@ namespace Ingots {
 						Console.WriteLine("Warning: Stage " + path + " doesn't exist - generating randomly");
 						// Random stages grow by two per round, from 12 in round 1.
 						grid.GenerateStage(10 + currentRound * 2);
-						GenerateScoreAttackTarget();
+						// A credits page has no target (none is ever shown): clearing it moves on.
+						if (GameParams.gameType == GameType.Credits) grid.AssignCreditsTextIndices();
+						else GenerateScoreAttackTarget();
 					}
 				} else {
 					grid.GenerateStage(10 + currentRound * 2);

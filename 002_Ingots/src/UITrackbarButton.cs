@@ -213,7 +213,8 @@ namespace Ingots
 
 		public override bool NotifyInitialTouch (TouchManager.Touch touch)
 		{
-			if (activeTouch != null)
+			// A hidden trackbar (its page is off screen) passes the touch on, as UIButton does.
+			if (activeTouch != null || !visible)
 			{
 				//don't accept multi-touch buttons
 				return true;

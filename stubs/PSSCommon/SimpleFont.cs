@@ -96,8 +96,10 @@ namespace PSSCommon
 
 		public void DrawText(Matrix4 m, string text, float x, float y, float z, uint colour, Vector2 scale)
 		{
-			Vector2 pos = m.TransformPoint(new Vector3(x, y, z)).Xy;
-			DrawLog.Text(text, pos, pos + GetTextExtents(text, scale));
+			// Both corners go through the matrix, so turned text keeps its true rectangle.
+			Vector2 a = m.TransformPoint(new Vector3(x, y, z)).Xy;
+			Vector2 b = m.TransformPoint(new Vector3(new Vector2(x, y) + GetTextExtents(text, scale), z)).Xy;
+			DrawLog.Text(text, a, b);
 		}
 
 		public void DrawCentredText(string text, float x, float y, float z, uint colour, Vector2 scale)
