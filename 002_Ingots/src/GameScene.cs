@@ -434,8 +434,11 @@ namespace Ingots {
 						// Random stages grow by two per round, from 12 in round 1.
 						grid.GenerateStage(10 + currentRound * 2);
 						// A credits page has no target (none is ever shown): clearing it moves on.
-						if (GameParams.gameType == GameType.Credits) grid.AssignCreditsTextIndices();
-						else GenerateScoreAttackTarget();
+						if (GameParams.gameType == GameType.Credits) {
+							grid.AssignCreditsTextIndices();
+						} else {
+							GenerateScoreAttackTarget();
+						}
 					}
 				} else {
 					grid.GenerateStage(10 + currentRound * 2);
