@@ -282,12 +282,12 @@ namespace Ingots
 			// vault?
 			if( index > 20000 )
 			{
-				// Example: 20004 unlocks stages 4, 5 and 6; out-of-range stages are ignored by
-				// GetStage.
+				// Example: 20004 unlocks stages 4, 5 and 6; stages past the last quest stage (29)
+				// are skipped.
 				int firstStage = index - 20000;
 				for( int s = 0; s < 3; s++ )
 				{
-					if( s < 30 )
+					if( firstStage + s < 30 )
 					{
 						UnlockStage( firstStage + s );
 					}
