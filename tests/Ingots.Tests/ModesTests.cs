@@ -35,26 +35,28 @@ namespace Ingots.Tests
 			return Game.Scene<MenuScene>().World.AllEntities.OfType<UIIngotsButton>().First(b => (b.userData as int?) == stage);
 		}
 
-		/// <summary>Starts a stage from its menu button, scores 4 x 2430 through the game's own scoring
-		/// before play begins, passes the stage tutorial if one shows, and waits for the result.</summary>
-		static GameScene PlayStage(int stage, bool tutorial)
+		/// <summary>Starts a stage from its menu button (its stage file is missing, so it is random),
+		/// loads a one-block stage in its place as a stage file would, passes the stage tutorial if one
+		/// shows, clears it with one tap on the block and leaves the result menu by its back button.</summary>
+		static void PlayStage(int stage, bool tutorial)
 		{
 			Game.Tap(StageButton(stage).centrePos);
 			for (int i = 0; i < 300 && Game.Scene<GameScene>() == null; i++) Game.Frames(1);
 			GameScene game = Game.Scene<GameScene>();
-			for (int i = 0; i < 4; i++) game.NotifyCellDestroyed(GameGrid.CellType.Gold, 1, 3, 3, Vector3.Zero, new Vector4(0, 0, 1, 1));
+			Assert.Equal(7500, ((GameScene.ScoreTarget)game.GetAllTargets()[0]).score);
+			Assert.True(game.grid.GetScoreTotalOfCurrentBlocks() > 0);
+			game.LoadStage(new[] { "StartAtBottom", "TargetScore 40", "Data B*000000" }, false);
 			Assert.Equal(tutorial, game.State == GameScene.FlowState.IntroTutorial);
 			if (tutorial)
 			{
 				Game.Frames(60);
 				Game.Press("%CONTINUE%", 0);
 			}
+			for (int i = 0; i < 300 && game.State != GameScene.FlowState.Playing; i++) Game.Frames(1);
+			Game.Tap(Camera.GetActiveCamera().Project(game.grid.GetWorldSpaceCellPos(0, 0)).Xy);
 			Game.Frames(150);
-			return game;
-		}
-
-		static void LeaveResult()
-		{
+			Assert.Equal(GameScene.FlowState.GameOver, game.State);
+			Assert.True(game.IsPrimaryObjectiveAchieved());
 			Game.Tap(new Vector2(40, 920));
 			Game.Frames(150);
 		}
@@ -102,10 +104,7 @@ namespace Ingots.Tests
 			{
 				Restore("QUESTM", "%QUEST_MODE%");
 				Enter("%QUEST_MODE%");
-				GameScene game = PlayStage(0, true);
-				Assert.Equal(7500, game.GetAllTargets().OfType<GameScene.ScoreTarget>().Single().score);
-				Assert.Equal(GameScene.FlowState.GameOver, game.State);
-				LeaveResult();
+				PlayStage(0, true);
 
 				GameData saved = GameData.Load(Game.SavePath);
 				Assert.True(saved.GetStage(0).IsCleared());
@@ -125,7 +124,6 @@ namespace Ingots.Tests
 				Enter("%PUZZLE_MODE%");
 				Assert.True(Game.Button("7").disabled);
 				PlayStage(1000, false);
-				LeaveResult();
 
 				Assert.False(Game.Button("2").disabled);
 				Assert.False(Game.Button("6").disabled);
@@ -144,7 +142,6 @@ namespace Ingots.Tests
 				GameState.Current.UnlockStage(49);	// as clearing stage 28's bonus objective does
 				Enter("%QUEST_MODE%");
 				PlayStage(49, false);
-				LeaveResult();
 				Assert.True(Main.endSequenceMenu.IsVisible());
 				Assert.Contains(DrawLog.Entries, e => e.Contains("England"));
 
@@ -155,7 +152,6 @@ namespace Ingots.Tests
 				Assert.True(GameData.Load(Game.SavePath).shownBonusVaultEnding[6]);
 
 				PlayStage(49, false);
-				LeaveResult();
 				Assert.False(Main.endSequenceMenu.IsVisible());
 				Assert.True(Main.storySelectMenu.IsVisible());
 			}
@@ -180,7 +176,7 @@ namespace Ingots.Tests
 			Game.Press("%HISCORE_PLAY%", 150);
 			GameScene game = Game.Scene<GameScene>();
 
-			DebugComms.SetPendingMessage("# from the editor\nTargetBlockSize 3 2\nSecondaryTargetScore 5000\n"
+			DebugComms.SetPendingMessage("# from the editor\nStartAtBottom\nTargetBlockSize 3 2\nSecondaryTargetScore 5000\n"
 				+ "Data ..+....<..\nData BH.-.*004000*004000...G\nData ...!S*004000G.P.\n");
 			Game.Frames(1);
 			Assert.Equal(GameScene.FlowState.RoundIntro, game.State);
@@ -188,9 +184,14 @@ namespace Ingots.Tests
 			Assert.Equal(3, ((GameScene.BlockSizeTarget)targets[0]).width);
 			Assert.Equal(5000, ((GameScene.ScoreTarget)targets[1]).score);
 			Assert.True(targets[1].optional);
-			Assert.Equal(GameGrid.CellSpecial.Hallmark, game.grid.cells[0, 41].special);
-			Assert.Equal(2, game.grid.cells[4, 40].width);
-			Assert.Equal(2, game.grid.cells[4, 40].height);
+			GameGrid.Cell[,] cells = game.grid.cells;
+			Assert.Equal(GameGrid.CellSpecial.Hallmark, cells[0, 1].special);
+			Assert.Equal(GameGrid.CellType.Solid, cells[2, 1].type);
+			Assert.Equal(GameGrid.CellType.SolidFixed, cells[2, 2].type);
+			Assert.Equal(GameGrid.CellSpecial.GravityLeft, cells[7, 2].special);
+			Assert.Equal(GameGrid.CellType.Silver, cells[4, 0].type);
+			Assert.Equal(2, cells[4, 0].width);
+			Assert.Equal(2, cells[4, 0].height);
 		}
 	}
 }
