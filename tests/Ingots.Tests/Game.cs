@@ -58,6 +58,19 @@ namespace Ingots.Tests
 			return (MenuScene)HSScene.GetActiveScene();
 		}
 
+		/// <summary>The boot splash, as AppMain starts it, until it hands over to the menu; returns its seconds.</summary>
+		public static double Boot()
+		{
+			HSScene.SetActiveScene(new BootSequenceScene());
+			System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+			while (Scene<MenuScene>() == null && clock.Elapsed.TotalSeconds < 10)
+			{
+				Frames(1);
+				System.Threading.Thread.Sleep(5);
+			}
+			return clock.Elapsed.TotalSeconds;
+		}
+
 		public static void Frames(int count)
 		{
 			for (int i = 0; i < count; i++) HSSystem.RunFrame();

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -65,13 +64,7 @@ namespace Ingots.Tests
 			float effects = AudioManager.EffectVolume, music = AudioManager.BGMVolume;
 			AudioManager.EffectVolume = AudioManager.BGMVolume = 1f;
 			GameState.LoadGameData();
-			HSScene.SetActiveScene(new BootSequenceScene());
-			Stopwatch clock = Stopwatch.StartNew();
-			while (Game.Scene<MenuScene>() == null && clock.Elapsed.TotalSeconds < 10)
-			{
-				Game.Frames(1);
-				System.Threading.Thread.Sleep(5);
-			}
+			Game.Boot();
 			Assert.Equal(effects, AudioManager.EffectVolume);
 			Assert.Equal(music, AudioManager.BGMVolume);
 		}

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using PSSCommon;
 using Xunit;
 
@@ -10,14 +9,8 @@ namespace Ingots.Tests
 		public void TheBootSplashHandsOverToTheMainMenuWithTheSaveLoaded()
 		{
 			Game.FreshStart();
-			HSScene.SetActiveScene(new BootSequenceScene());
-			Stopwatch clock = Stopwatch.StartNew();
-			while (Game.Scene<MenuScene>() == null && clock.Elapsed.TotalSeconds < 10)
-			{
-				Game.Frames(1);
-				System.Threading.Thread.Sleep(5);
-			}
-			Assert.InRange(clock.Elapsed.TotalSeconds, 3, 10);
+			double seconds = Game.Boot();
+			Assert.InRange(seconds, 3, 10);
 			Game.Frames(60);
 
 			Assert.NotNull(GameState.Current);
