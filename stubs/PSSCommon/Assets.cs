@@ -15,9 +15,6 @@ namespace PSSCommon
 
 		protected virtual void HandleLoad() { }
 		protected virtual IEnumerable<int> HandleSteppedLoad() { yield break; }
-		protected virtual void HandleDispose() { }
-
-		public bool Loaded { get; private set; }
 
 		public void Load() { Load(null); }
 
@@ -30,14 +27,10 @@ namespace PSSCommon
 			{
 				if (cb != null) cb();
 			}
-			Loaded = true;
 		}
 
-		public void Dispose()
-		{
-			HandleDispose();
-			Loaded = false;
-		}
+		/// <summary>The placeholders hold nothing to free.</summary>
+		public void Dispose() { }
 	}
 
 	public class HSTexture
@@ -47,7 +40,6 @@ namespace PSSCommon
 		public string Name { get; private set; }
 		public int Width { get; private set; }
 		public int Height { get; private set; }
-		public bool Disposed { get; private set; }
 
 		HSTexture(string name, int width, int height)
 		{
@@ -71,7 +63,7 @@ namespace PSSCommon
 
 		public Texture2D PSSTexture { get { return new Texture2D(Width, Height); } }
 
-		public void Dispose() { Disposed = true; }
+		public void Dispose() { }
 	}
 
 	public class Shader
@@ -151,12 +143,7 @@ namespace PSSCommon
 
 	public class ParticleSystem : Actor
 	{
-		public ParticleDefinition Definition { get; private set; }
-
-		public ParticleSystem(ParticleDefinition definition, int maxParticles)
-		{
-			Definition = definition;
-		}
+		public ParticleSystem(ParticleDefinition definition, int maxParticles) { }
 
 		public void Emit(Vector3 pos, int count) { }
 	}
@@ -188,7 +175,6 @@ namespace PSSCommon
 	public class AudioInstance
 	{
 		public float Volume;
-		public float Pitch = 1f;
 
 		public bool IsPlaying() { return false; }
 		public void FadeOut(float seconds) { }

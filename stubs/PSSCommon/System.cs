@@ -21,8 +21,6 @@ namespace PSSCommon
 
 		public static Random GenericPRNG = new Random();
 
-		public static int FrameCount;
-
 		public static void Init(bool unused)
 		{
 			Directory.CreateDirectory("/Documents");
@@ -40,7 +38,6 @@ namespace PSSCommon
 				scene.Simulate();
 			}
 			Renderer.RenderFrame();
-			FrameCount++;
 		}
 
 		/// <summary>The game loop: 30 frames a second, commands from standard input between frames.</summary>

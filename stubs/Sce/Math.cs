@@ -124,7 +124,6 @@ namespace Sce.PlayStation.Core
 		}
 
 		public Vector3 TransformPoint(Vector3 p) { return (this * new Vector4(p, 1f)).Xyz; }
-		public Vector3 TransformVector(Vector3 v) { return (this * new Vector4(v, 0f)).Xyz; }
 
 		public static Matrix4 Translation(Vector3 t) { Matrix4 m = Identity; m.AxisW = t; return m; }
 		public static Matrix4 Translation(float x, float y, float z) { return Translation(new Vector3(x, y, z)); }
