@@ -37,8 +37,8 @@ namespace Ingots.Tests
 
 		/// <summary>Starts a stage from its menu button (its stage file is missing, so it is random),
 		/// loads a one-block stage in its place as a stage file would, passes the stage tutorial if one
-		/// shows, clears it with one tap on the block and leaves the result menu by its back button.</summary>
-		static void PlayStage(int stage, bool tutorial)
+		/// shows, clears it with one tap on the block and leaves the result menu by its back button, or by Next.</summary>
+		static void PlayStage(int stage, bool tutorial, bool next = false)
 		{
 			Game.Tap(StageButton(stage).centrePos);
 			for (int i = 0; i < 300 && Game.Scene<GameScene>() == null; i++) Game.Frames(1);
@@ -57,6 +57,11 @@ namespace Ingots.Tests
 			Game.Frames(150);
 			Assert.Equal(GameScene.FlowState.GameOver, game.State);
 			Assert.True(game.IsPrimaryObjectiveAchieved());
+			if (next)
+			{
+				Game.Press("%GAME_NEXT%", 150);
+				return;
+			}
 			Game.Tap(new Vector2(40, 920));
 			Game.Frames(150);
 		}
@@ -98,19 +103,19 @@ namespace Ingots.Tests
 		}
 
 		[Fact]
-		public void AClearedQuestStageUnlocksTheNextStagesAndIsSaved()
+		public void AClearedQuestStageUnlocksTheNextStagesSavesThemAndNextStartsTheNext()
 		{
 			try
 			{
 				Restore("QUESTM", "%QUEST_MODE%");
 				Enter("%QUEST_MODE%");
-				PlayStage(0, true);
+				PlayStage(0, true, true);
 
 				GameData saved = GameData.Load(Game.SavePath);
 				Assert.True(saved.GetStage(0).IsCleared());
 				Assert.Equal(GameData.StageUnlockState.NewlyUnlocked, saved.GetStage(3).unlockState);
 				Assert.Equal(GameData.StageUnlockState.Locked, saved.GetStage(4).unlockState);
-				Assert.True(Main.storySelectMenu.IsVisible());
+				Assert.Equal(1, Game.Scene<GameScene>().GameParams.StageIndex);
 			}
 			finally { InAppPurchaseDialog.ClearPaidForTest(); }
 		}
