@@ -7,8 +7,14 @@ using Xunit;
 namespace Ingots.Tests
 {
 	/// <summary>Quest and Puzzle modes, the store, the endings and the editor link.</summary>
-	public class ModesTests
+	public class ModesTests : System.IDisposable
 	{
+		/// <summary>Every test forgets what the store stand-in was told was paid.</summary>
+		public void Dispose()
+		{
+			InAppPurchaseDialog.ClearPaidForTest();
+		}
+
 		static MainMenu Main { get { return Game.Scene<MenuScene>().mainMenu; } }
 
 		/// <summary>Behind the purchase check: the store stand-in answers this label paid, and the
@@ -89,78 +95,62 @@ namespace Ingots.Tests
 		[Fact]
 		public void ARestoredPurchaseOpensQuest()
 		{
-			try
-			{
-				Restore("QUESTM", "%QUEST_MODE%");
-				Enter("%QUEST_MODE%");
-				Assert.True(GameData.Load(Game.SavePath).questUnlocked);
-				Assert.False(GameState.Current.puzzleUnlocked);
-				Assert.True(Main.storySelectMenu.IsVisible());
-				Assert.True(StageButton(1).disabled);
-				Assert.False(StageButton(30).visible);
-			}
-			finally { InAppPurchaseDialog.ClearPaidForTest(); }
+			Restore("QUESTM", "%QUEST_MODE%");
+			Enter("%QUEST_MODE%");
+			Assert.True(GameData.Load(Game.SavePath).questUnlocked);
+			Assert.False(GameState.Current.puzzleUnlocked);
+			Assert.True(Main.storySelectMenu.IsVisible());
+			Assert.True(StageButton(1).disabled);
+			Assert.False(StageButton(30).visible);
 		}
 
 		[Fact]
 		public void AClearedQuestStageUnlocksTheNextStagesSavesThemAndNextStartsTheNext()
 		{
-			try
-			{
-				Restore("QUESTM", "%QUEST_MODE%");
-				Enter("%QUEST_MODE%");
-				PlayStage(0, true, true);
+			Restore("QUESTM", "%QUEST_MODE%");
+			Enter("%QUEST_MODE%");
+			PlayStage(0, true, true);
 
-				GameData saved = GameData.Load(Game.SavePath);
-				Assert.True(saved.GetStage(0).IsCleared());
-				Assert.Equal(GameData.StageUnlockState.NewlyUnlocked, saved.GetStage(3).unlockState);
-				Assert.Equal(GameData.StageUnlockState.Locked, saved.GetStage(4).unlockState);
-				Assert.Equal(1, Game.Scene<GameScene>().GameParams.StageIndex);
-			}
-			finally { InAppPurchaseDialog.ClearPaidForTest(); }
+			GameData saved = GameData.Load(Game.SavePath);
+			Assert.True(saved.GetStage(0).IsCleared());
+			Assert.Equal(GameData.StageUnlockState.NewlyUnlocked, saved.GetStage(3).unlockState);
+			Assert.Equal(GameData.StageUnlockState.Locked, saved.GetStage(4).unlockState);
+			Assert.Equal(1, Game.Scene<GameScene>().GameParams.StageIndex);
 		}
 
 		[Fact]
 		public void AClearedPuzzleStageUnlocksItsNeighbours()
 		{
-			try
-			{
-				Restore("PUZZLE", "%PUZZLE_MODE%");
-				Enter("%PUZZLE_MODE%");
-				Assert.True(Game.Button("7").disabled);
-				PlayStage(1000, false);
+			Restore("PUZZLE", "%PUZZLE_MODE%");
+			Enter("%PUZZLE_MODE%");
+			Assert.True(Game.Button("7").disabled);
+			PlayStage(1000, false);
 
-				Assert.False(Game.Button("2").disabled);
-				Assert.False(Game.Button("6").disabled);
-				Assert.True(Game.Button("7").disabled);
-				Assert.True(GameData.Load(Game.SavePath).GetStage(1000).IsCleared());
-			}
-			finally { InAppPurchaseDialog.ClearPaidForTest(); }
+			Assert.False(Game.Button("2").disabled);
+			Assert.False(Game.Button("6").disabled);
+			Assert.True(Game.Button("7").disabled);
+			Assert.True(GameData.Load(Game.SavePath).GetStage(1000).IsCleared());
 		}
 
 		[Fact]
 		public void AVaultEndingIsShownOnceAndATapLeavesIt()
 		{
-			try
-			{
-				Restore("QUESTM", "%QUEST_MODE%");
-				GameState.Current.UnlockStage(49);	// as clearing stage 28's bonus objective does
-				Enter("%QUEST_MODE%");
-				PlayStage(49, false);
-				Assert.True(Main.endSequenceMenu.IsVisible());
-				Assert.Contains(DrawLog.Entries, e => e.Contains("England"));
+			Restore("QUESTM", "%QUEST_MODE%");
+			GameState.Current.UnlockStage(49);	// as clearing stage 28's bonus objective does
+			Enter("%QUEST_MODE%");
+			PlayStage(49, false);
+			Assert.True(Main.endSequenceMenu.IsVisible());
+			Assert.Contains(DrawLog.Entries, e => e.Contains("England"));
 
-				Game.Tap(new Vector2(272, 480));
-				Game.Frames(150);
-				Assert.False(Main.endSequenceMenu.IsVisible());
-				Assert.True(Main.storySelectMenu.IsVisible());
-				Assert.True(GameData.Load(Game.SavePath).shownBonusVaultEnding[6]);
+			Game.Tap(new Vector2(272, 480));
+			Game.Frames(150);
+			Assert.False(Main.endSequenceMenu.IsVisible());
+			Assert.True(Main.storySelectMenu.IsVisible());
+			Assert.True(GameData.Load(Game.SavePath).shownBonusVaultEnding[6]);
 
-				PlayStage(49, false);
-				Assert.False(Main.endSequenceMenu.IsVisible());
-				Assert.True(Main.storySelectMenu.IsVisible());
-			}
-			finally { InAppPurchaseDialog.ClearPaidForTest(); }
+			PlayStage(49, false);
+			Assert.False(Main.endSequenceMenu.IsVisible());
+			Assert.True(Main.storySelectMenu.IsVisible());
 		}
 
 		[Fact]
