@@ -3083,7 +3083,7 @@ namespace Ingots {
 			
 			foreach( var fullLine in lines )
 			{
-				if( fullLine.Length < 1 )
+				if( fullLine.Trim().Length < 1 )
 				{
 					continue;
 				}
@@ -3095,8 +3095,8 @@ namespace Ingots {
 				
 				var	bits	= fullLine.Split( new char[]{' ', '\t'}, StringSplitOptions.RemoveEmptyEntries );
 			
-				// Every line that gets this far has at least one word, because empty and '#' lines
-				// are skipped above.
+				// Every line that gets this far has at least one word, because empty, blank and '#'
+				// lines are skipped above.
 				if( bits[0] == "StartAtBottom" )
 				{
 					if( bits.Length != 1 )

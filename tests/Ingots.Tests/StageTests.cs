@@ -16,7 +16,7 @@ namespace Ingots.Tests
 		public void StageTextBuildsTargetsAndBlocks()
 		{
 			GameScene scene = NewQuestScene();
-			scene.LoadStage(new[] { "# a stage", "TargetScore 5000", "SecondaryTargetBlockSize 2 2", "StartAtBottom", "Data B*000001", "Data B*000000SH+" }, false);
+			scene.LoadStage(new[] { "# a stage", " \t", "TargetScore 5000", "SecondaryTargetBlockSize 2 2", "StartAtBottom", "Data B*000001", "Data B*000000SH+" }, false);
 
 			GameScene.Target[] targets = scene.GetAllTargets();
 			Assert.Equal(5000, ((GameScene.ScoreTarget)targets[0]).score);
