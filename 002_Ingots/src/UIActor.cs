@@ -273,11 +273,11 @@ namespace Ingots
 			{
 				if( animation != null )
 				{
-					// Padding is applied as the difference between the leading and trailing
-					// padding, so equal padding on both sides leaves the centre unmoved.
-					return animation.GetRenderCenterPos() + ( padding.Xy - padding.Zw );
+					// The content sits in the padded box, so its centre moves by half the difference
+					// between the leading and trailing padding; equal padding leaves it unmoved.
+					return animation.GetRenderCenterPos() + ( padding.Xy - padding.Zw ) * 0.5f;
 				}
-				return centrePos + ( padding.Xy - padding.Zw );
+				return centrePos + ( padding.Xy - padding.Zw ) * 0.5f;
 			}
 		}
 		

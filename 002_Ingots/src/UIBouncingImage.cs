@@ -37,7 +37,7 @@ namespace Ingots
 				
 				Vector2 overscanScale = size/textureSize;
 				
-				Vector2 modifiedSize = size + (overScan.Xy + overScan.Zw) * overscanScale * renderScale;
+				Vector2 modifiedSize = size + (overScan.Xy + overScan.Zw) * overscanScale;
 				
 				float angleRot = 0f;
 				
@@ -50,7 +50,7 @@ namespace Ingots
 					angleRot = (float)Math.PI * 0.5f; 
 				}
 
-				DrawingTools.Draw2DQuadRotated(new Vector3(topLeftRenderPos - overScan.Xy * overscanScale * renderScale * scale, 0.01f), angleRot, modifiedSize * renderScale, texture, BlendAlpha(colour, renderAlpha));
+				DrawingTools.Draw2DQuadRotated(new Vector3(topLeftRenderPos - overScan.Xy * overscanScale * renderScale, 0.01f), angleRot, modifiedSize * renderScale, texture, BlendAlpha(colour, renderAlpha));
 				
 				RenderStateManager.EnableDepthTest();
 			}
@@ -62,11 +62,12 @@ namespace Ingots
 			base.Simulate();
 			bounceTime += Time.FrameTime;
 			// Abs of sine keeps the offset between 0 and bounceHeight, so it bounces one way along
-			// direction and never crosses back.
+			// direction and never crosses back. The image moves by half the trailing padding, so
+			// the padding is twice the offset.
 			float xOff = bounceHeight * (float)Math.Abs(Math.Sin(bounceTime * bounceSpeed));
 
-			padding.Z = direction.X * xOff;
-			padding.W = direction.Y * xOff;
+			padding.Z = direction.X * xOff * 2.0f;
+			padding.W = direction.Y * xOff * 2.0f;
 		}
 	}
 }

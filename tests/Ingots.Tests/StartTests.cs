@@ -18,6 +18,8 @@ namespace Ingots.Tests
 			Assert.True(Game.Button("%QUEST_MODE%").visible);
 			Assert.True(Game.Button("%PUZZLE_MODE%").visible);
 			Assert.Contains(DrawLog.Entries, e => e.StartsWith("image OptionsIcon.png"));
+			// The options button's 8-pixel bottom padding keeps it drawn 8 pixels above the edge.
+			Assert.Contains(DrawLog.Entries, e => e.StartsWith("image StageButton.png") && e.EndsWith("," + (DisplayManager.MainDisplayHeight - 8) + ")"));
 		}
 	}
 }
