@@ -52,7 +52,7 @@ namespace Ingots
 				break;
 			case FadeState.FadingOut:
 				currentFade -= Time.FrameTime / fadeTime;
-				AudioManager.BGMFade = Math.Min(0,currentFade);
+				AudioManager.BGMFade = Math.Max(0,currentFade);
 				if( currentFade <= 0.0f )
 				{	
 					AudioManager.StopBGM();

@@ -96,7 +96,11 @@ namespace Ingots.Tests
 
 			Game.Tap(new Vector2(DisplayManager.MainDisplayWidth - 8, 8));
 			Game.Frames(60);
-			Game.Press("%PAUSE_QUIT%", 60);
+			Game.Tap(Game.Button("%PAUSE_QUIT%").centrePos);
+			for (int i = 0; i < 90 && !scene.IsFading(); i++) Game.Frames(1);
+			Game.Frames(5);
+			Assert.InRange(AudioManager.BGMFade, 0.1f, 0.9f);	// the music fades out with the picture
+			Game.Frames(60);
 			Assert.NotNull(Game.Scene<MenuScene>());
 			Game.Frames(60);
 			Assert.True(Game.Button("%QUICK_PLAY%").visible);
