@@ -63,7 +63,8 @@ namespace Ingots
 			this.Matrix = m;
 				
 			// Parts are ordered by lowest Y before drawing, so lower parts are rendered first.
-			Vault.BackgroundMesh.Parts.Sort((x,y) => x.minBounds.Y.CompareTo(y.minBounds.Y));
+			if (Vault.BackgroundMesh != null)
+				Vault.BackgroundMesh.Parts.Sort((x,y) => x.minBounds.Y.CompareTo(y.minBounds.Y));
 			
 			base.Render();
 			

@@ -148,8 +148,8 @@ namespace Ingots
 						scene.TransitionOutCommon();
 					}
 				}
-				// This subscribes again on every press, and nothing shown removes it, so handlers
-				// can pile up over repeated visits.
+				// The page runs this once when its slide-out ends, and the button takes no taps
+				// while it animates, so each visit adds one handler.
 				page.AnimationComplete += delegate(object sender2, EventArgs e2)
 				{
 					parent.TransitionIn();

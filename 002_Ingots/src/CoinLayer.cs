@@ -445,7 +445,7 @@ namespace Ingots
 					coinGlitterLoopVolume = Math.Min(Math.Max(coinGlitterLoopVolume, 0), 0.5f);
 
 					if (coinGlitterLoop == null)
-						coinGlitterLoop = Assets.Common.CoinDropLoopBase.PlayLoop(coinGlitterLoopVolume);
+						coinGlitterLoop = Assets.Common.CoinGlitterAmbient.PlayLoop(coinGlitterLoopVolume);
 
 					coinGlitterLoop.Volume = coinGlitterLoopVolume;
 				}

@@ -17,6 +17,8 @@ namespace Ingots
 		
 		private UIIngotsButton retryOrNext;
 		
+		private float retryOrNextHeight;
+		
 		private UIIngotsButton backButton;
 		
 		private GameScene.GameParameters nextStage;
@@ -94,6 +96,7 @@ namespace Ingots
 			// The widths are copied only after AddAllToWorld, because sizes exist only once layout
 			// is done; a width set earlier would be overwritten.
 			altRetry.size.X = retryOrNext.size.X;
+			retryOrNextHeight = retryOrNext.size.Y;
 			// Font scale calculation is performed only after all layout has been completed.
 			altRetry.fontScale = Math.Min(altRetry.fontScale, (altRetry.size.X * 3f / 4f) / altRetry.font.GetTextExtents(PSSCommon.LocalisationManager.Translate(altRetry.text), Sce.PlayStation.Core.Vector2.One).X);
 			// overlap fix on smaller resolution screens
@@ -153,13 +156,13 @@ namespace Ingots
 			if (this.altRetry.visible)
 			{
 				// On a 720-high display the main button is halved and on 900 to 999 it is cut to
-				// three quarters, so two buttons plus the 8-pixel gap fit. Height shrinks on every
-				// call, so repeated showings keep squashing it.
+				// three quarters, so two buttons plus the 8-pixel gap fit. The laid-out height is
+				// the base, so repeated showings squash it only once.
 				if (PSSCommon.DisplayManager.MainDisplayHeight < 900) {
 					// Portrait on 720p displays (PlayStation TV) are too small for just fontScale 0.75, have to squash button 
-					this.retryOrNext.size.Y *= 0.5f;
+					this.retryOrNext.size.Y = retryOrNextHeight * 0.5f;
 				} else if (PSSCommon.DisplayManager.MainDisplayHeight < 1000) {
-					this.retryOrNext.size.Y *= 0.75f;
+					this.retryOrNext.size.Y = retryOrNextHeight * 0.75f;
 				}
 				this.altRetry.size = this.retryOrNext.size;
 				// Places the main button in the bottom-right corner and altRetry 8 pixels above

@@ -53,9 +53,8 @@ namespace Ingots
 			{
 				if (actor.animation != null)
 				{
-					// With every actor at the same height this divides zero by zero, giving NaN
-					// delays.
-					float delayT = (actor.centrePos.Y - maxHeight) / (minHeight - maxHeight);
+					// With every actor at the same height they all start first, as 0/0 would give NaN.
+					float delayT = minHeight > maxHeight ? (actor.centrePos.Y - maxHeight) / (minHeight - maxHeight) : 0.0f;
 					if (flipped)
 						delayT = 1.0f - delayT;
 					actor.animation.startDelay = delayT * stagger;

@@ -93,9 +93,8 @@ namespace Ingots
 		/// </summary>
 		public float GetInterpolation()
 		{
-			// A zero duration gives NaN or infinity here; Math.Max returns NaN when given NaN, so
-			// the clamp does not rescue it.
-			float interpolation = timer / duration;
+			// A zero duration counts as already at the end, as 0/0 would give NaN.
+			float interpolation = duration > 0.0f ? timer / duration : 1.0f;
 			interpolation = Math.Min(Math.Max(interpolation, 0.0f), 1.0f);
 			return interpolation;
 		}
@@ -116,9 +115,8 @@ namespace Ingots
 		/// </summary>
 		public void Skip()
 		{
-			// Skip fires Completed even when the animation has already finished, so handlers can
-			// run twice.
-			if (running)
+			// An animation that has already finished has fired Completed, so it is not fired again.
+			if (running && !finished)
 			{
 				timer = duration;
 				startDelay = 0.0f;
