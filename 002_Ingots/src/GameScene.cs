@@ -300,6 +300,12 @@ namespace Ingots {
 				fadePrim.Dispose();
 				fadePrim	= null;
 			}
+			
+			if( StarburstPrim != null )
+			{
+				StarburstPrim.Dispose();
+				StarburstPrim	= null;
+			}
 		}
 		
 		protected override void Deactivate()

@@ -150,9 +150,9 @@ namespace Ingots
 					
 					bool makeAnim = false;
 					
-					// The disabled state is set at once as well as when the animation triggers, so
-					// the two must agree.
-					but.disabled = data.unlockState == GameData.StageUnlockState.Locked;
+					// The button shows the last displayed lock state until the change animation
+					// triggers.
+					but.disabled = data.lastDisplayedUnlockState == GameData.StageUnlockState.Locked;
 					if (data.lastDisplayedUnlockState != data.unlockState)
 					{
 						var actualButton = but;

@@ -104,7 +104,7 @@ namespace Ingots
 		/// <param name="duration">The duration of the animation.</param>
 		public static UIAnimationMoveCurve LineFromDefaultPos(UIActor parentActor, Vector2 point, float duration)
 		{
-			UIAnimationMoveCurve animation = CurveFromDefaultPos(parentActor, new Vector2[]{point}, duration, true, true);
+			UIAnimationMoveCurve animation = CurveFromDefaultPos(parentActor, new Vector2[]{point}, duration, false, false);
 			animation.autoRemove = false;
 			return animation;
 		}
@@ -118,7 +118,7 @@ namespace Ingots
 		/// <param name="duration">The duration of the animation.</param>
 		public static UIAnimationMoveCurve LineToDefaultPos(UIActor parentActor, Vector2 point, float duration)
 		{
-			return CurveToDefaultPos(parentActor, new Vector2[]{point}, duration, true, true);
+			return CurveToDefaultPos(parentActor, new Vector2[]{point}, duration, false, false);
 		}
 
 		/// <summary>

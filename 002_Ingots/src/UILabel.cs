@@ -122,9 +122,8 @@ namespace Ingots
 				return WordWrapText( text, font, fontScale, wrapWidth );
 			}
 
-			// Splitting on '\n' and '\r' separately makes a "\r\n" pair produce an empty line
-			// between the two lines of text.
-			return text.Split( new char[] { '\n', '\r' } );
+			// A "\r\n" pair is one line break.
+			return text.Split( new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None );
 	
 		}
 
@@ -246,7 +245,7 @@ namespace Ingots
 
 		public static string[] WordWrapText( string inText, SimpleFont font, float scale, float width )
 		{
-			return WordWrapText( inText.Split( new char[] { '\n', '\r' } ), font, scale, width );
+			return WordWrapText( inText.Split( new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None ), font, scale, width );
 		}
 		
 		public override string ToString()

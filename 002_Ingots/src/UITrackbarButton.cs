@@ -192,7 +192,7 @@ namespace Ingots
 			Vector2 maxSize = Vector2.Zero;
 			if (font != null)
 			{
-				Vector2 textSize = font.GetTextExtents (text, fontScale, 1.0f);
+				Vector2 textSize = font.GetTextExtents (LocalisationManager.Translate (text), fontScale, 1.0f);
 				maxSize.X = Math.Max (maxSize.X, textSize.X);
 				maxSize.Y = Math.Max (maxSize.Y, textSize.Y);
 			}
