@@ -16,10 +16,10 @@ namespace Ingots.Tests
 		public void EveryKeyUsedInSourceHasTextInAllLanguages()
 		{
 			var dir = new DirectoryInfo(AppContext.BaseDirectory);
-			while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "002_Ingots")))
+			while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "Ingots", "src")))
 				dir = dir.Parent;
-			Assert.True(dir != null, "No directory containing 002_Ingots above " + AppContext.BaseDirectory);
-			string game = Path.Combine(dir.FullName, "002_Ingots");
+			Assert.True(dir != null, "No directory containing Ingots above " + AppContext.BaseDirectory);
+			string game = Path.Combine(dir.FullName, "Ingots");
 
 			var keys = new HashSet<string>();
 			foreach (string file in Directory.GetFiles(Path.Combine(game, "src"), "*.cs", SearchOption.AllDirectories))
