@@ -156,7 +156,7 @@ namespace Ingots
 					if (data.lastDisplayedUnlockState != data.unlockState)
 					{
 						var actualButton = but;
-						but.StageChangeAnimTrigger += delegate {
+						but.StateChangeAnimTrigger += delegate {
 							actualButton.disabled = data.unlockState == GameData.StageUnlockState.Locked;
 						};
 						// The shown state is updated at once, so each change animates only on the
@@ -177,7 +177,7 @@ namespace Ingots
 					if (data.IsCleared() != data.lastDisplayedClearedState)
 					{
 						var actualButton = but;
-						but.StageChangeAnimTrigger += delegate {
+						but.StateChangeAnimTrigger += delegate {
 							if (data.IsCleared()) {
 								actualButton.background = Assets.Common.StageButtonClearedTexture;
 							} else {

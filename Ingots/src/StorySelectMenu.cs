@@ -432,7 +432,7 @@ namespace Ingots
 
                     bool animate = false;
                     // The button starts from the state that was last shown. The new state is
-                    // applied by StageChangeAnimTrigger when the animation fires, so the player
+                    // applied by StateChangeAnimTrigger when the animation fires, so the player
                     // sees the change happen.
                     button.disabled = stage.lastDisplayedUnlockState == GameData.StageUnlockState.Locked;
                     if (stage.lastDisplayedUnlockState != stage.unlockState)
@@ -440,7 +440,7 @@ namespace Ingots
                         var actualButton = button;
                         // actualButton is copied into a local so that each handler keeps the
                         // button from its own pass of the loop.
-                        button.StageChangeAnimTrigger += () => { actualButton.disabled = (stage.unlockState == GameData.StageUnlockState.Locked); };
+                        button.StateChangeAnimTrigger += () => { actualButton.disabled = (stage.unlockState == GameData.StageUnlockState.Locked); };
 
                         // The shown state is recorded straight away. Because of this, a second
                         // entry to the screen does not replay the animation.
@@ -463,7 +463,7 @@ namespace Ingots
                     if (stage.IsCleared() != stage.lastDisplayedClearedState)
                     {
                         var actualButton = button;
-                        button.StageChangeAnimTrigger += () =>
+                        button.StateChangeAnimTrigger += () =>
                         {
                             if (stage.IsCleared())
                                 actualButton.background = bonusStage ? Assets.Common.BonusStageButtonClearedTexture : Assets.Common.QuestStageButtonClearedTexture;

@@ -18,7 +18,7 @@ namespace Ingots
 		/// Fires at most once per assignment: Simulate clears it after the call, so each state
 		/// change must subscribe again.
 		/// </summary>
-		private StateChangeAnimDelegate StateChangeAnimTrigger = null;
+		public event StateChangeAnimDelegate StateChangeAnimTrigger;
 
 		public PSSCommon.HSTexture glowTexture = Assets.Common.ButtonGlowTexture;
 
@@ -108,34 +108,6 @@ namespace Ingots
 				glowAlpha = Math.Max(glowAlpha, 0);
 			}
 		}
-
-		/// <summary>
-		/// Lock-free add and remove: retries until no other thread swapped the delegate between the
-		/// read and the write.
-		/// </summary>
-		public event UIIngotsButton.StateChangeAnimDelegate StageChangeAnimTrigger
-		{
-			add
-			{
-				UIIngotsButton.StateChangeAnimDelegate handler;
-				UIIngotsButton.StateChangeAnimDelegate value2;
-				do {
-					handler = this.StateChangeAnimTrigger;
-					value2 = (UIIngotsButton.StateChangeAnimDelegate)System.Delegate.Combine(handler, value);
-				} while (System.Threading.Interlocked.CompareExchange<UIIngotsButton.StateChangeAnimDelegate>(ref this.StateChangeAnimTrigger, value2, handler) != handler);
-			}
-			remove
-			{
-				UIIngotsButton.StateChangeAnimDelegate handler;
-				UIIngotsButton.StateChangeAnimDelegate value2;
-				do {
-					handler = this.StateChangeAnimTrigger;
-					value2 = (UIIngotsButton.StateChangeAnimDelegate)System.Delegate.Remove(handler, value);
-				} while (System.Threading.Interlocked.CompareExchange<UIIngotsButton.StateChangeAnimDelegate>(ref this.StateChangeAnimTrigger, value2, handler) != handler);
-			}
-		}
-
-
 
 		public override void Render()
 		{
