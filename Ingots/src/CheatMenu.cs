@@ -158,7 +158,7 @@ namespace Ingots
 			// Layout, hiding and adding to the world must run after every child exists, or buttons
 			// added later would be missed by all three.
 			page.DoLayoutFullscreen();
-			page.SetVisibleRecursively((false));
+			page.SetVisibleRecursively(false);
 			page.AddAllToWorld(this.world);
 		}
 		
@@ -178,7 +178,7 @@ namespace Ingots
 					actor.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(actor, UIAnimationMoveCurve.ScreenEdge.Right, animationTime);
 				}
 			}
-			this.page.SetVisibleRecursively((true));
+			this.page.SetVisibleRecursively(true);
 		}
 		
 		public override void TransitionOut()
@@ -203,7 +203,7 @@ namespace Ingots
 			{
 				page.RemoveAllAnimations();
 				page.ResetAllButtonStates();
-				page.SetVisibleRecursively((false));
+				page.SetVisibleRecursively(false);
 			};
 		}
 	}

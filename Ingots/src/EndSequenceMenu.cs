@@ -37,16 +37,15 @@ namespace Ingots
 		public delegate void EndSequenceFinishedHandler();
 		
 		/// <summary>
-		/// Never read; the arrays and loops below use the literal 5, so changing the slot count
-		/// means changing all of them together.
+		/// The number of label and image slots.
 		/// </summary>
 		private const int numItems = 5;
 		
 		private UIPage page;
 		
-		private UILabel[] labels = new UILabel[5];
+		private UILabel[] labels = new UILabel[numItems];
 		
-		private UIImage[] images = new UIImage[5];
+		private UIImage[] images = new UIImage[numItems];
 		
 		private UILabel tapToContinue;
 		
@@ -58,22 +57,22 @@ namespace Ingots
 				base(forWorld, parentMenu)
 		{
 			this.page = new UIPage();
-			UIContainerFree free1 = new UIContainerFree(page);
-			free1.autoFillScale = new Sce.PlayStation.Core.Vector2(1f, 1f);
-			free1.positionInContainer = new Sce.PlayStation.Core.Vector2(0.5f, 0.5f);
-			free1.autoFillAspect = ((float)Ingots.Assets.Common.EndSequenceBackground.Width / (float)Ingots.Assets.Common.EndSequenceBackground.Height);
+			UIContainerFree topLevel = new UIContainerFree(page);
+			topLevel.autoFillScale = new Sce.PlayStation.Core.Vector2(1f, 1f);
+			topLevel.positionInContainer = new Sce.PlayStation.Core.Vector2(0.5f, 0.5f);
+			topLevel.autoFillAspect = ((float)Ingots.Assets.Common.EndSequenceBackground.Width / (float)Ingots.Assets.Common.EndSequenceBackground.Height);
 			UIImage background = new UIImage(page, Ingots.Assets.Common.EndSequenceBackground);
 			background.autoFill = true;
 			background.RenderSortKey = -10f;
 			// Empty, invisible button stretched over the whole page so a tap anywhere continues.
 			UIButton fullscreenButton = new UIButton(page, null, null, null, "");
 			fullscreenButton.autoFill = true;
-			UIContainerVertical content = new UIContainerVertical(free1);
+			UIContainerVertical content = new UIContainerVertical(topLevel);
 			content.autoFillScale = new Sce.PlayStation.Core.Vector2(0.9f, 0.7f);
 			content.positionInContainer = new Sce.PlayStation.Core.Vector2(0.5f, 0.6f);
 			content.centreItems = true;
 			content.spaceEvenly = false;
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < numItems; i++)
 			{
 				this.labels[i] = new UILabel(content, Ingots.Assets.Common.TitleFont, "");
 				this.labels[i].visible = false;
@@ -87,11 +86,11 @@ namespace Ingots
 			this.tapToContinue.padding = new Sce.PlayStation.Core.Vector4(0f, 8f, 0f, 0f);
 			this.tapToContinue.RenderSortKey = -20f;
 			this.page.DoLayoutFullscreen();
-			this.page.SetVisibleRecursively((false));
+			this.page.SetVisibleRecursively(false);
 			this.page.AddAllToWorld(this.world);
 			// Wrap width depends on content.size, which is known only after DoLayoutFullscreen, so
 			// this step has to come after layout.
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < numItems; i++)
 			{
 				this.labels[i].wordWrap = true;
 				this.labels[i].wrapWidth = content.size.X - 32f;
@@ -100,7 +99,7 @@ namespace Ingots
 			{
 				Ingots.Assets.Common.MenuTap.PlayOneShot();
 				GameState.SaveGameData();
-				bool goingToProceduralLevels = false;
+				bool showFullClearNext = false;
 				// A vault ending leads straight into the full-clear ending only once, when it has
 				// not been shown yet and every quest and bonus stage is clear.
 				if (this.currentType >= EndSequenceMenu.EndSequenceType.Vault0Clear &&
@@ -109,7 +108,7 @@ namespace Ingots
 				    GameState.Current.AreAllQuestStagesClear() &&
 				    GameState.Current.AreAllBonusStagesClear())
 				{
-					goingToProceduralLevels = true;
+					showFullClearNext = true;
 				}
 				
 				// Vault endings return to the story select menu; every other type goes back to the
@@ -125,7 +124,7 @@ namespace Ingots
 					}
 				}
 				
-				if (goingToProceduralLevels)
+				if (showFullClearNext)
 				{
 					// Neither flag is set, so the menu scene does not come back in between; the
 					// page stays owned by this menu and reopens as FullClear.
@@ -161,8 +160,8 @@ namespace Ingots
 		{
 			// newImages is never filled, so every image slot is hidden; slots 3 and 4 always stay
 			// empty, and vaults use only 0 and 1.
-			PSSCommon.HSTexture[] newImages = new PSSCommon.HSTexture[5];
-			string[] newTexts = new string[5];
+			PSSCommon.HSTexture[] newImages = new PSSCommon.HSTexture[numItems];
+			string[] newTexts = new string[numItems];
 			
 			switch (type)
 			{
@@ -227,7 +226,7 @@ namespace Ingots
 			
 			// Every slot is rewritten, so text left over from a previous ending cannot show
 			// through.
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < numItems; i++)
 			{
 				if (newTexts[i] != null)
 				{
@@ -265,7 +264,7 @@ namespace Ingots
 		public void TransitionIn(EndSequenceType type, GameScene.GameParameters forGameParams)
 		{
 			this.currentType = type;
-			page.SetVisibleRecursively((true));
+			page.SetVisibleRecursively(true);
 			// When no game parameters are given, the gem set falls back to ScoreAttack stage 0.
 			if (forGameParams != null)
 			{
@@ -280,21 +279,17 @@ namespace Ingots
 				});
 			}
 			SetupState(type);
+			float animationTime = 0.5f;
+			System.Collections.Generic.List<UIActor> list = new System.Collections.Generic.List<UIActor>();
+			this.page.GetListOfNonContainers(list);
+			foreach (Ingots.UIActor actor in list)
 			{
-				float animationTime = 0.5f;
+				if (actor.animation == null)
 				{
-					System.Collections.Generic.List<UIActor> list = new System.Collections.Generic.List<UIActor>();
-					this.page.GetListOfNonContainers(list);
-					foreach (Ingots.UIActor actor in list)
-					{
-						if (actor.animation == null)
-						{
-							actor.animation = Ingots.UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(actor, Ingots.UIAnimationMoveCurve.ScreenEdge.Bottom, animationTime);
-						}
-					}
-					StaggerAnimations(this.page, 0.5f, false);
+					actor.animation = Ingots.UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(actor, Ingots.UIAnimationMoveCurve.ScreenEdge.Bottom, animationTime);
 				}
 			}
+			StaggerAnimations(this.page, 0.5f, false);
 		}
 		
 		public override void TransitionOut()
@@ -319,7 +314,7 @@ namespace Ingots
 			{
 				page.RemoveAllAnimations();
 				page.ResetAllButtonStates();
-				page.SetVisibleRecursively((false));
+				page.SetVisibleRecursively(false);
 				if (goingBackToMenu)
 				{
 					MenuScene scene = PSSCommon.HSScene.GetActiveScene() as MenuScene;

@@ -326,7 +326,7 @@ namespace Ingots
 
 		void UpdatePurchases(bool afterBuying, IAPCompletionCallback onCompletion)
 		{
-			bool questP = false, puzzleP = false;
+			bool questOwned = false, puzzleOwned = false;
 
 			// Prices are read from every product, owned or not; a price the title font cannot draw
 			// becomes empty so the button shows no price rather than missing glyphs.
@@ -341,7 +341,7 @@ namespace Ingots
 						questCost = "";
 					}
 
-					questP |= product.IsTicketValid;
+					questOwned |= product.IsTicketValid;
 				}
 				else if (product.Label == PuzzleIAPName)
 				{
@@ -352,7 +352,7 @@ namespace Ingots
 						puzzleCost = "";
 					}
 
-					puzzleP |= product.IsTicketValid;
+					puzzleOwned |= product.IsTicketValid;
 				}
 				else if (product.Label == BothIAPName)
 				{
@@ -365,18 +365,18 @@ namespace Ingots
 
 					// Owning the bundle counts as owning both modes, so a valid bundle ticket
 					// unlocks quest and puzzle together.
-					questP |= product.IsTicketValid;
-					puzzleP |= product.IsTicketValid;
+					questOwned |= product.IsTicketValid;
+					puzzleOwned |= product.IsTicketValid;
 				}
 			}
 
 			// Saving and the message happen only when a ticket grants something not already
 			// unlocked; otherwise onCompletion runs straight away. If both are already unlocked
 			// and nothing changes, the menu stays open with every buy button hidden.
-			if((questP && !GameState.Current.questUnlocked) || (puzzleP && !GameState.Current.puzzleUnlocked))
+			if((questOwned && !GameState.Current.questUnlocked) || (puzzleOwned && !GameState.Current.puzzleUnlocked))
 			{
-				GameState.Current.questUnlocked |= questP;
-				GameState.Current.puzzleUnlocked |= puzzleP;
+				GameState.Current.questUnlocked |= questOwned;
+				GameState.Current.puzzleUnlocked |= puzzleOwned;
 
 				GameState.SaveGameData();
 

@@ -91,7 +91,7 @@ namespace Ingots
 				altRetry.fontScale = 0.75f;
 			}
 			this.page.DoLayoutFullscreen();
-			this.page.SetVisibleRecursively((false));
+			this.page.SetVisibleRecursively(false);
 			this.page.AddAllToWorld(this.world);
 			// The widths are copied only after AddAllToWorld, because sizes exist only once layout
 			// is done; a width set earlier would be overwritten.
@@ -114,7 +114,7 @@ namespace Ingots
 			// Stored here so the retryOrNext handler can use it later; null means there is no next
 			// stage.
 			nextStage = nextStageParams;
-			page.SetVisibleRecursively((true));
+			page.SetVisibleRecursively(true);
 			this.backButton.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(this.backButton, UIAnimationMoveCurve.ScreenEdge.Left, animationTime);
 			// Having both a next stage and retry shows Next on the main button and Retry above it
 			// in altRetry.
@@ -207,7 +207,7 @@ namespace Ingots
 			page.AnimationComplete += delegate(object sender, EventArgs e) {
 				page.RemoveAllAnimations();
 				page.ResetAllButtonStates();
-				page.SetVisibleRecursively((false));
+				page.SetVisibleRecursively(false);
 			};
 		}
 		

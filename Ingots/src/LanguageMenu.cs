@@ -181,53 +181,53 @@ namespace Ingots
 		public override void TransitionIn()
 		{
 			Assets.Common.FE_threegoldbars_in.PlayOneShot(false);
-			float transitionLightSpeed = 0.5f;
+			float transitionTime = 0.5f;
 			page.SetVisibleRecursively(true);
 			// Fixed alternation of left and right, starting from the left, because every button
 			// here always exists.
-			english.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(english, UIAnimationMoveCurve.ScreenEdge.Left, transitionLightSpeed);
-			french.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(french, UIAnimationMoveCurve.ScreenEdge.Right, transitionLightSpeed);
-			italian.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(italian, UIAnimationMoveCurve.ScreenEdge.Left, transitionLightSpeed);
-			german.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(german, UIAnimationMoveCurve.ScreenEdge.Right, transitionLightSpeed);
-			spanish.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(spanish, UIAnimationMoveCurve.ScreenEdge.Left, transitionLightSpeed);
-			japanese.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(japanese, UIAnimationMoveCurve.ScreenEdge.Right, transitionLightSpeed);
-			backButton.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(backButton, UIAnimationMoveCurve.ScreenEdge.Bottom, transitionLightSpeed);
+			english.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(english, UIAnimationMoveCurve.ScreenEdge.Left, transitionTime);
+			french.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(french, UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
+			italian.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(italian, UIAnimationMoveCurve.ScreenEdge.Left, transitionTime);
+			german.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(german, UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
+			spanish.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(spanish, UIAnimationMoveCurve.ScreenEdge.Left, transitionTime);
+			japanese.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(japanese, UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
+			backButton.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(backButton, UIAnimationMoveCurve.ScreenEdge.Bottom, transitionTime);
 			StaggerAnimations(page, 0.5f);
 		}
 		
 		public override void TransitionOut()
 		{
 			Assets.Common.FE_Goldbar_buttonpress.PlayOneShot(false);
-			float transitionHardSpeed = 0.5f;
+			float transitionTime = 0.5f;
 			if (english.animation == null)
 			{
-				english.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(english, UIAnimationMoveCurve.ScreenEdge.Left, transitionHardSpeed);
+				english.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(english, UIAnimationMoveCurve.ScreenEdge.Left, transitionTime);
 			}
 			if (french.animation == null)
 			{
-				french.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(french, UIAnimationMoveCurve.ScreenEdge.Right, transitionHardSpeed);
+				french.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(french, UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (italian.animation == null)
 			{
-				italian.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(italian, UIAnimationMoveCurve.ScreenEdge.Left, transitionHardSpeed);
+				italian.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(italian, UIAnimationMoveCurve.ScreenEdge.Left, transitionTime);
 			}
 			if (german.animation == null)
 			{
-				german.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(german, UIAnimationMoveCurve.ScreenEdge.Right, transitionHardSpeed);
+				german.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(german, UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (spanish.animation == null)
 			{
-				spanish.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(spanish, UIAnimationMoveCurve.ScreenEdge.Left, transitionHardSpeed);
+				spanish.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(spanish, UIAnimationMoveCurve.ScreenEdge.Left, transitionTime);
 			}
 			if (japanese.animation == null)
 			{
-				japanese.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(japanese, UIAnimationMoveCurve.ScreenEdge.Right, transitionHardSpeed);
+				japanese.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(japanese, UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			// Its animation is kept if one is still running; the null check is redundant because
 			// backButton is always created.
 			if (backButton != null && backButton.animation == null)
 			{
-				backButton.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(backButton, UIAnimationMoveCurve.ScreenEdge.Bottom, transitionHardSpeed);
+				backButton.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(backButton, UIAnimationMoveCurve.ScreenEdge.Bottom, transitionTime);
 			}
 			StaggerAnimations(page, 0.5f);
 			// Same clean-up as the options menu: clear animations, reset pressed states and hide

@@ -265,51 +265,51 @@ namespace Ingots
 		}
 		
 		/// <summary>
-		/// Buttons alternate sliding in from right and left in creation order; f starts true and is
+		/// Buttons alternate sliding in from right and left in creation order; fromLeft starts true and is
 		/// flipped before each use, so the first button comes from the right. Skipped buttons don't
 		/// take a slot, so the pattern stays alternating without gaps.
 		/// </summary>
 		public override void TransitionIn()
 		{
 			Assets.Common.FE_threegoldbars_in.PlayOneShot(false);
-			float transitionLightSpeed = 0.5f;
+			float transitionTime = 0.5f;
 			page.SetVisibleRecursively(true);
-			bool f = true;
+			bool fromLeft = true;
 			if (soundVolume != null)
 			{
-				soundVolume.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(soundVolume, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionLightSpeed);
+				soundVolume.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(soundVolume, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (musicVolume != null)
 			{
-				musicVolume.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(musicVolume, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionLightSpeed);
+				musicVolume.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(musicVolume, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (orientation != null)
 			{
-				orientation.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(orientation, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionLightSpeed);
+				orientation.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(orientation, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (language != null)
 			{
-				language.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(language, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionLightSpeed);
+				language.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(language, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (tutorials != null)
 			{
-				tutorials.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(tutorials, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionLightSpeed);
+				tutorials.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(tutorials, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (credits != null)
 			{
-				credits.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(credits, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionLightSpeed);
+				credits.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(credits, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (dataReset != null)
 			{
-				dataReset.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(dataReset, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionLightSpeed);
+				dataReset.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(dataReset, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (cheats != null)
 			{
-				cheats.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(cheats, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionLightSpeed);
+				cheats.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(cheats, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (backButton != null)
 			{
-				backButton.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(backButton, UIAnimationMoveCurve.ScreenEdge.Bottom, transitionLightSpeed);
+				backButton.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(backButton, UIAnimationMoveCurve.ScreenEdge.Bottom, transitionTime);
 			}
             // Offsets each button's start by 0.5 so they arrive one after another.
             StaggerAnimations(page, 0.5f);
@@ -325,45 +325,45 @@ namespace Ingots
 		{
 			Save();
 			Assets.Common.FE_Goldbar_buttonpress.PlayOneShot(false);
-			float transitionHardSpeed = 0.5f;
-			bool f = true;
+			float transitionTime = 0.5f;
+			bool fromLeft = true;
 			// A button whose animation is still running keeps it, so a second press doesn't
 			// restart its slide.
 			if (soundVolume != null && soundVolume.animation == null)
 			{
-				soundVolume.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(soundVolume, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionHardSpeed);
+				soundVolume.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(soundVolume, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (musicVolume != null && musicVolume.animation == null)
 			{
-				musicVolume.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(musicVolume, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionHardSpeed);
+				musicVolume.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(musicVolume, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (orientation != null && orientation.animation == null)
 			{
-				orientation.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(orientation, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionHardSpeed);
+				orientation.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(orientation, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (language != null && language.animation == null)
 			{
-				language.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(language, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionHardSpeed);
+				language.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(language, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (tutorials != null && tutorials.animation == null)
 			{
-				tutorials.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(tutorials, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionHardSpeed);
+				tutorials.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(tutorials, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (credits != null && credits.animation == null)
 			{
-				credits.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(credits, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionHardSpeed);
+				credits.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(credits, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (dataReset != null && dataReset.animation == null)
 			{
-				dataReset.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(dataReset, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionHardSpeed);
+				dataReset.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(dataReset, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (cheats != null && cheats.animation == null)
 			{
-				cheats.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(cheats, (f = !f) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionHardSpeed);
+				cheats.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(cheats, (fromLeft = !fromLeft) ? UIAnimationMoveCurve.ScreenEdge.Left : UIAnimationMoveCurve.ScreenEdge.Right, transitionTime);
 			}
 			if (backButton != null && backButton.animation == null)
 			{
-				backButton.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(backButton, UIAnimationMoveCurve.ScreenEdge.Bottom, transitionHardSpeed);
+				backButton.animation = UIAnimationMoveCurve.LineFromDefaultPosToOffscreen(backButton, UIAnimationMoveCurve.ScreenEdge.Bottom, transitionTime);
 			}
             StaggerAnimations(page, 0.5f);
 			// Once everything is offscreen, animations are cleared so the next TransitionIn and

@@ -64,23 +64,23 @@ namespace Ingots
 						// labelled "29".
 						int stage = levelGroup * 10 + horizRow * 5 + levelNum;
 					
-						var num = new UIIngotsButton(horiz, Assets.Common.StageButtonTexture, Assets.Common.StageButtonPushedTexture, Assets.Common.TitleFont, ""+(stage+1));
+						var button = new UIIngotsButton(horiz, Assets.Common.StageButtonTexture, Assets.Common.StageButtonPushedTexture, Assets.Common.TitleFont, ""+(stage+1));
 						// Button n is centred at n/5 + 0.1, so the five sit at 0.1, 0.3, 0.5, 0.7
 						// and 0.9 of the row width.
-						num.positionInContainer = new Vector2((float)levelNum / 5.0f + 0.1f, 0.5f);
-						num.disabledBackground = Assets.Common.StageButtonDisabledTexture;
+						button.positionInContainer = new Vector2((float)levelNum / 5.0f + 0.1f, 0.5f);
+						button.disabledBackground = Assets.Common.StageButtonDisabledTexture;
 						// Stage ids are offset by 1000; UpdateState reads this back to look up the
 						// stage data.
-						num.userData = 1000 + stage;
-						num.noTextWhenDisabled = true;
-						num.glowTexture = Assets.Common.StageButtonGlowTexture;
-						num.backgroundScale = buttonScale;
-						num.iconScale = buttonScale;
-						num.fontScale = buttonScale;
+						button.userData = 1000 + stage;
+						button.noTextWhenDisabled = true;
+						button.glowTexture = Assets.Common.StageButtonGlowTexture;
+						button.backgroundScale = buttonScale;
+						button.iconScale = buttonScale;
+						button.fontScale = buttonScale;
 						
-						maxSize = Math.Max(maxSize, num.CalculateContentSize().Y);
+						maxSize = Math.Max(maxSize, button.CalculateContentSize().Y);
 						
-						num.activated += delegate(object sender, EventArgs e) {
+						button.activated += delegate(object sender, EventArgs e) {
 							Assets.Common.MenuTap.PlayOneShot();
 							TransitionOut();
 							// The stage is built only after the exit animation ends; the captured
@@ -93,11 +93,11 @@ namespace Ingots
 							};
 						};
 						
-						buttons.Add(num);
+						buttons.Add(button);
 						
 						// New stage indicator
 						var newIndicator = new UIGlowingImage(horiz, Assets.Common.NewPuzzleStageIndicator);
-						newIndicator.positionInContainer = num.positionInContainer;
+						newIndicator.positionInContainer = button.positionInContainer;
 						newIndicator.scale = buttonScale * 0.8f;
 						newIndicator.userData = 1000 + stage;
 						// Each later stage gets a slightly lower key, so indicators sort in a

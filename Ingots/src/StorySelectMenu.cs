@@ -130,11 +130,11 @@ namespace Ingots
             AddBonusButton(backgroundContainer, 48, 265, 1080, "", baseDimensions, baseOverscan);
             AddBonusButton(backgroundContainer, 49, 715, 1080, "", baseDimensions, baseOverscan);
 
-            // Accustable slider for space from right
-            int SPACE_BEFORE_RIGHT = PSSCommon.LocalisationManager.currentLanguage == "Spanish" || PSSCommon.LocalisationManager.currentLanguage == "Italian" || PSSCommon.LocalisationManager.currentLanguage == "French" ? 695 : 652;
+            // The Hong Kong label sits further right in Spanish, Italian and French.
+            int hongKongLabelX = PSSCommon.LocalisationManager.currentLanguage == "Spanish" || PSSCommon.LocalisationManager.currentLanguage == "Italian" || PSSCommon.LocalisationManager.currentLanguage == "French" ? 695 : 652;
 
             AddLabel(backgroundContainer, 179, 294, "%QUEST_TORONTO%", toronto, baseDimensions, baseOverscan);
-            AddLabel(backgroundContainer, SPACE_BEFORE_RIGHT, 540, "%QUEST_HM%", hongKong, baseDimensions, baseOverscan);
+            AddLabel(backgroundContainer, hongKongLabelX, 540, "%QUEST_HM%", hongKong, baseDimensions, baseOverscan);
             AddLabel(backgroundContainer, 227, 793, "%QUEST_CLEVELAND%", cleveland, baseDimensions, baseOverscan);
             AddLabel(backgroundContainer, 229, 1167, "%QUEST_DIAMOND%", diamond, baseDimensions, baseOverscan);
             AddLabel(backgroundContainer, 510, 726, "%QUEST_SWISS%", switzerland, baseDimensions, baseOverscan);
@@ -156,14 +156,14 @@ namespace Ingots
             backButton.padding = new Vector4(0.0f, 0.0f, 8.0f, 8.0f);
             backButton.glowTexture = Assets.Common.QuestBackButtonGlowTexture;
             backButton.RenderSortKey = -50.0f;
-            backButton.activated += new EventHandler((sender, e) =>
+            backButton.activated += (sender, e) =>
             {
                 TransitionOut();
-                page.AnimationComplete += new EventHandler((sender2, e2) =>
+                page.AnimationComplete += (sender2, e2) =>
                 {
                     parent.TransitionIn();
-                });
-            });
+                };
+            };
 
             // "Start here!" instructions
             startHereLabel = new UILabel(backgroundContainer, Assets.Common.TitleFont, "%QUEST_START%");
@@ -216,7 +216,7 @@ namespace Ingots
             {
                 // Adjust the size of the "new stage" icons from the native texture size, 
                 // using the same mechanism as we use with button states in common.hsres.
-                Vector2 sizeAdjust = backgroundContainer.size / new Vector2(baseDimensions.X, baseDimensions.Y);
+                Vector2 sizeAdjust = backgroundContainer.size / baseDimensions;
                 foreach (var x in buttons)
                 {
                     x.sizeToFitContent = false;
@@ -287,30 +287,28 @@ namespace Ingots
             // index, so it must stay a boxed int.
             buttonDefault.userData = stage;
             buttonDefault.glowTexture = Assets.Common.QuestStageButtonGlowTexture;
-            buttonDefault.activated += new EventHandler((sender, e) =>
+            buttonDefault.activated += (sender, e) =>
             {
                 Assets.Common.MenuTap.PlayOneShot();
                 TransitionOut();
                 // The game only starts once the out-transition has finished, because the handler
                 // is added to page.AnimationComplete rather than run here.
-                page.AnimationComplete += new EventHandler((sender2, e2) =>
+                page.AnimationComplete += (sender2, e2) =>
                 {
                     gameParams = new GameScene.GameParameters();
                     gameParams.StageIndex = stage;
                     gameParams.gameType = GameScene.GameType.Story;
 
-                    HSScene prevScene = HSScene.GetActiveScene();
-
                     StartGame();
-                });
-            });
+                };
+            };
             buttons.Add(buttonDefault);
 
-            UIGlowingImage newIndicatorButton = new UIGlowingImage(container, Assets.Common.NewStageIndicator);
-            newIndicatorButton.positionInContainer = new Vector2(SnapButtonPos(bitmapX - bitmapPadding.X) / bitmapDimensions.X, (SnapButtonPos(bitmapY - bitmapPadding.Y) + 0) / bitmapDimensions.Y);
-            newIndicatorButton.RenderSortKey = -30.0f - stage * 0.01f;
-            newIndicatorButton.userData = stage;
-            newStageIndicators.Add(newIndicatorButton);
+            UIGlowingImage newIndicator = new UIGlowingImage(container, Assets.Common.NewStageIndicator);
+            newIndicator.positionInContainer = new Vector2(SnapButtonPos(bitmapX - bitmapPadding.X) / bitmapDimensions.X, SnapButtonPos(bitmapY - bitmapPadding.Y) / bitmapDimensions.Y);
+            newIndicator.RenderSortKey = -30.0f - stage * 0.01f;
+            newIndicator.userData = stage;
+            newStageIndicators.Add(newIndicator);
         }
 
         void AddBonusButton(UIContainerFree container, int stage, float bitmapX, float bitmapY, string label, Vector2 bitmapDimensions, Vector4 bitmapPadding)
@@ -323,28 +321,28 @@ namespace Ingots
             buttonDefault.noTextWhenDisabled = true;
             buttonDefault.userData = stage;
             buttonDefault.glowTexture = Assets.Common.BonusStageButtonGlowTexture;
-            buttonDefault.activated += new EventHandler((sender, e) =>
+            buttonDefault.activated += (sender, e) =>
             {
                 Assets.Common.MenuTap.PlayOneShot();
                 TransitionOut();
-                page.AnimationComplete += new EventHandler((sender2, e2) =>
+                page.AnimationComplete += (sender2, e2) =>
                 {
                     gameParams = new GameScene.GameParameters();
                     gameParams.StageIndex = stage;
                     gameParams.gameType = GameScene.GameType.Story;
 
                     StartGame();
-                });
-            });
+                };
+            };
             buttons.Add(buttonDefault);
 
-            UIGlowingImage newIndicatorButton = new UIGlowingImage(container, Assets.Common.NewStageIndicator);
-            newIndicatorButton.positionInContainer = new Vector2(SnapButtonPos(bitmapX - bitmapPadding.X) / bitmapDimensions.X, (SnapButtonPos(bitmapY - bitmapPadding.Y) + 0) / bitmapDimensions.Y);
+            UIGlowingImage newIndicator = new UIGlowingImage(container, Assets.Common.NewStageIndicator);
+            newIndicator.positionInContainer = new Vector2(SnapButtonPos(bitmapX - bitmapPadding.X) / bitmapDimensions.X, SnapButtonPos(bitmapY - bitmapPadding.Y) / bitmapDimensions.Y);
             // Bonus indicators sort at -60, in front of the vault panels at -55, while quest
             // indicators sort at -30.
-            newIndicatorButton.RenderSortKey = -60.0f - stage * 0.01f;
-            newIndicatorButton.userData = stage;
-            newStageIndicators.Add(newIndicatorButton);
+            newIndicator.RenderSortKey = -60.0f - stage * 0.01f;
+            newIndicator.userData = stage;
+            newStageIndicators.Add(newIndicator);
         }
 
         void AddLabel(UIContainerFree container, float bitmapX, float bitmapY, string text, int stage, Vector2 bitmapDimensions, Vector4 bitmapPadding)
@@ -408,26 +406,26 @@ namespace Ingots
             foreach (var button in buttons)
             {
                 // Get the associated stage.
-                int stageIndex0 = (int)button.userData;
-                var stage = GameState.Current.GetStage(stageIndex0);
+                int stageIndex = (int)button.userData;
+                var stage = GameState.Current.GetStage(stageIndex);
                 if (stage != null)
                 {
                     button.visible = true;
 
                     // Only front buttons are visible depending on the bonus stage they preceede.
-                    if (stageIndex0 == 30 || stageIndex0 == 31 || stageIndex0 == 32 || stageIndex0 == 33)
+                    if (stageIndex == 30 || stageIndex == 31 || stageIndex == 32 || stageIndex == 33)
                         button.visible = (GameState.Current.GetStage(30).unlockState != GameData.StageUnlockState.Locked);
-                    else if (stageIndex0 == 34 || stageIndex0 == 35 || stageIndex0 == 36 || stageIndex0 == 37)
+                    else if (stageIndex == 34 || stageIndex == 35 || stageIndex == 36 || stageIndex == 37)
                         button.visible = (GameState.Current.GetStage(34).unlockState != GameData.StageUnlockState.Locked);
-                    else if (stageIndex0 == 38 || stageIndex0 == 39 || stageIndex0 == 40)
+                    else if (stageIndex == 38 || stageIndex == 39 || stageIndex == 40)
                         button.visible = (GameState.Current.GetStage(38).unlockState != GameData.StageUnlockState.Locked);
-                    else if (stageIndex0 == 41 || stageIndex0 == 42 || stageIndex0 == 43)
+                    else if (stageIndex == 41 || stageIndex == 42 || stageIndex == 43)
                         button.visible = (GameState.Current.GetStage(41).unlockState != GameData.StageUnlockState.Locked);
-                    else if (stageIndex0 == 44 || stageIndex0 == 45 || stageIndex0 == 46)
+                    else if (stageIndex == 44 || stageIndex == 45 || stageIndex == 46)
                         button.visible = (GameState.Current.GetStage(44).unlockState != GameData.StageUnlockState.Locked);
-                    else if (stageIndex0 == 47 || stageIndex0 == 48)
+                    else if (stageIndex == 47 || stageIndex == 48)
                         button.visible = (GameState.Current.GetStage(47).unlockState != GameData.StageUnlockState.Locked);
-                    else if (stageIndex0 == 49)
+                    else if (stageIndex == 49)
                         button.visible = (GameState.Current.GetStage(49).unlockState != GameData.StageUnlockState.Locked);
 
                     bool animate = false;
@@ -451,7 +449,7 @@ namespace Ingots
 
                     // Stage indices from 30 up are bonus stages. This matches the numbers passed
                     // to AddBonusButton.
-                    bool bonusStage = stageIndex0 >= 30;
+                    bool bonusStage = stageIndex >= 30;
 
                     if (stage.lastDisplayedClearedState)
                         button.background = bonusStage ? Assets.Common.BonusStageButtonClearedTexture : Assets.Common.QuestStageButtonClearedTexture;

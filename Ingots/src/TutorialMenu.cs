@@ -74,7 +74,7 @@ namespace Ingots {
 				positionInContainer = new Vector2(0.5f, 0.5f),
 				autoFillAspect = (float)Assets.Common.TutorialFrame.Width / (float)Assets.Common.TutorialFrame.Height,
 			};
-			var back = new UIImage(page, Assets.Common.TutorialFrame) {
+			var background = new UIImage(page, Assets.Common.TutorialFrame) {
 				autoFill = true,
 				RenderSortKey = -10f,
 			};
