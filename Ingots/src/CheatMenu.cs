@@ -84,11 +84,11 @@ namespace Ingots
 				button_UnlockAll.activated += delegate(object sender, System.EventArgs e) {
 					// The loop bounds assume storyStage holds at least 50 entries and puzzleStage
 					// at least 30; smaller arrays throw at the first missing index.
-					for (int i = 0; i < 50; i++)
+					for (int i = 0; i < Settings.NumStoryStages; i++)
 					{
 						GameState.Current.storyStage[i].unlockState = GameData.StageUnlockState.Unlocked;
 					}
-					for (int i = 0; i < 30; i++)
+					for (int i = 0; i < Settings.NumPuzzleStages; i++)
 					{
 						GameState.Current.puzzleStage[i].unlockState = GameData.StageUnlockState.Unlocked;
 					}
@@ -109,7 +109,7 @@ namespace Ingots
 				};
 				UIIngotsButton button_ClearQuestBonuses = new UIIngotsButton(content, Ingots.Assets.Common.ButtonTexture, Ingots.Assets.Common.ButtonPushedTexture, Ingots.Assets.Common.TitleFont, "Clear bonus quests");
 				button_ClearQuestBonuses.activated += delegate(object sender, System.EventArgs e) {
-					for (int i = 30; i < 50; i++)
+					for (int i = 30; i < Settings.NumStoryStages; i++)
 					{
 						GameState.Current.storyStage[i].unlockState = GameData.StageUnlockState.Unlocked;
 						GameState.Current.storyStage[i].primaryObjectiveCleared = true;
@@ -119,7 +119,7 @@ namespace Ingots
 				};
 				UIIngotsButton button_ClearPuzzles = new UIIngotsButton(content, Ingots.Assets.Common.ButtonTexture, Ingots.Assets.Common.ButtonPushedTexture, Ingots.Assets.Common.TitleFont, "Clear puzzles");
 				button_ClearPuzzles.activated += delegate(object sender, System.EventArgs e) {
-					for (int i = 0; i < 30; i++)
+					for (int i = 0; i < Settings.NumPuzzleStages; i++)
 					{
 						GameState.Current.puzzleStage[i].unlockState = GameData.StageUnlockState.Unlocked;
 						GameState.Current.puzzleStage[i].primaryObjectiveCleared = true;

@@ -17,7 +17,7 @@ namespace Ingots
         UIIngotsButton backButton;
         UIIngotsButton playButton;
 
-		int hilightRank = -1;
+		int highlightRank = -1;
         List<UIGlowingLabel> nameLabels = new List<UIGlowingLabel>();
         List<UIGlowingLabel> scoreLabels = new List<UIGlowingLabel>();
 
@@ -34,22 +34,22 @@ namespace Ingots
             title.padding = new Vector4(0f, 0f, 0f, 16f);
             title.RenderSortKey = -50f;
             
-            for(int i=0; i<10; i++)
+            for(int i=0; i<Settings.NumHiscores; i++)
             {
                 UIContainerHorizontal rowContainer = new UIContainerHorizontal(innerContainer);
                 rowContainer.spaceEvenly = true;
 
-                UIGlowingLabel name = new UIGlowingLabel(rowContainer, Assets.Common.TitleFont, "--");
-                name.autoFill = true;
+                UIGlowingLabel nameLabel = new UIGlowingLabel(rowContainer, Assets.Common.TitleFont, "--");
+                nameLabel.autoFill = true;
                 // The row index is stored so UpdateState can match each label to its table entry.
-                name.userData = i;
-                nameLabels.Add(name);
+                nameLabel.userData = i;
+                nameLabels.Add(nameLabel);
 
-                UIGlowingLabel score = new UIGlowingLabel(rowContainer, Assets.Common.TitleFont, "--");
-                score.autoFill = true;
-                score.userData = i;
-                score.justification = UILabel.TextJustification.Left;
-                scoreLabels.Add(score);
+                UIGlowingLabel scoreLabel = new UIGlowingLabel(rowContainer, Assets.Common.TitleFont, "--");
+                scoreLabel.autoFill = true;
+                scoreLabel.userData = i;
+                scoreLabel.justification = UILabel.TextJustification.Left;
+                scoreLabels.Add(scoreLabel);
             }
 
             backButton = new UIIngotsButton(page, Assets.Common.StageButtonTexture, Assets.Common.StageButtonPushedTexture, Assets.Common.BackButtonIcon);
@@ -96,8 +96,7 @@ namespace Ingots
                 // Rows beyond the length of the table are shown blank.
                 if(rank < GameState.Current.scoreAttackHiscores.Length)
                 {
-                    GameData.HiscoreData hs = GameState.Current.scoreAttackHiscores[rank];
-                    l.text = hs.name;
+                    l.text = GameState.Current.scoreAttackHiscores[rank].name;
                 }
                 else
                 {
@@ -106,7 +105,7 @@ namespace Ingots
 
 				// The highlighted row pulses between white and the cyan colour. Every other row
 				// uses white for both colours, so it stays steady.
-				if(hilightRank == rank)
+				if(highlightRank == rank)
 				{
 					l.colourA = 0xFFFFFFFF;
 					l.colourB = 0xFF65D2DF;
@@ -141,7 +140,7 @@ namespace Ingots
                     l.text = "";
                 }  
 
-				if(hilightRank == rank)
+				if(highlightRank == rank)
 				{
 					l.colourA = 0xFFFFFFFF;
 					l.colourB = 0xFF65D2DF;
@@ -159,11 +158,11 @@ namespace Ingots
         /// Pass the rank to highlight (0–9), or -1 for no highlight. This must be set before
         /// UpdateState runs at the end of the method.
         /// </summary>
-        public void TransitionIn(int rankToHilight = -1)
+        public void TransitionIn(int rankToHighlight = -1)
         {
             Assets.Common.FE_Highscores_in.PlayOneShot(false);
 
-			hilightRank = rankToHilight;
+			highlightRank = rankToHighlight;
             float timeSeconds = 0.5f;
 
             // Both buttons are given their bottom-edge animations first, so the loop below does

@@ -59,10 +59,10 @@ namespace Ingots
 
             float keyLayoutExtentX = 0.9f;
             float keyLayoutExtentY = 0.7f;
-            float keysBbEminX = (1f - keyLayoutExtentX) * 0.5f;
+            float keysBoxMinX = (1f - keyLayoutExtentX) * 0.5f;
             // Keys are centred in a box 0.9 wide and 0.7 tall, moved down by 0.05. For example,
             // the left edge is 0.05 and the top is 0.2.
-            float keysBbEminY = 0.05f + ((1f - keyLayoutExtentY) * 0.5f);
+            float keysBoxMinY = 0.05f + ((1f - keyLayoutExtentY) * 0.5f);
 
             foreach(char c in keysString)
             {
@@ -80,7 +80,7 @@ namespace Ingots
                 int col = keyCount % keysPerRow;
                 // Each key is placed at the centre of its cell. For example, column 0 gives x =
                 // 0.05 + 0.5 * 0.15 = 0.125.
-                button.positionInContainer = new Vector2(keysBbEminX + ((col + 0.5f) * (keyLayoutExtentX / keysPerRow)), keysBbEminY + ((row + 0.5f) * (keyLayoutExtentY / totalRows)));
+                button.positionInContainer = new Vector2(keysBoxMinX + ((col + 0.5f) * (keyLayoutExtentX / keysPerRow)), keysBoxMinY + ((row + 0.5f) * (keyLayoutExtentY / totalRows)));
                 // Each key gets its own sort key that falls by 0.1 per key index, starting below
                 // -20.
                 button.RenderSortKey = -20f - (((float)keyCount) * 0.1f);
@@ -134,7 +134,7 @@ namespace Ingots
 					// Finds the first entry with a strictly lower score, so a score equal to an
 					// existing one goes below it. If no entry is lower, rank stays -1 and the
 					// table is left unchanged.
-					for(int i=0; i<10; i++)
+					for(int i=0; i<Settings.NumHiscores; i++)
 					{
 						if(GameState.Current.scoreAttackHiscores[i].score < score)
 						{

@@ -118,7 +118,7 @@ namespace Ingots
 			this.backButton.animation = UIAnimationMoveCurve.LineFromOffscreenToDefaultPos(this.backButton, UIAnimationMoveCurve.ScreenEdge.Left, animationTime);
 			// Having both a next stage and retry shows Next on the main button and Retry above it
 			// in altRetry.
-			if (nextStage != null && showRetryButton != false)
+			if (nextStage != null && showRetryButton)
 			{
 				this.retryOrNextIsRetry = false;
 				this.retryOrNext.text = "%GAME_NEXT%";

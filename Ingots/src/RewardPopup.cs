@@ -64,7 +64,7 @@ namespace Ingots
 			base.Render();
 
 			Camera cam = Camera.GetActiveCamera();
-			Sce.PlayStation.Core.Vector3 worldPos = cam.Project(Matrix.ColumnW.Xyz);
+			Sce.PlayStation.Core.Vector3 screenPos = cam.Project(Matrix.ColumnW.Xyz);
 
 			float alpha = 1.0f;
 			SimpleFont font = Assets.Common.UnadornedTitleFont;
@@ -90,27 +90,27 @@ namespace Ingots
 			}
 
 			// Correct position for horizontal bounds while x > width, clamp
-			if (worldPos.X - fullExtent.X * 0.5f < 0 && worldPos.X + fullExtent.X * 0.5f > DisplayManager.MainDisplayWidth)
-				worldPos.X = DisplayManager.MainDisplayWidth * 0.5f;
-			else if (worldPos.X - fullExtent.X * 0.5f < 0)
-				worldPos.X = fullExtent.X * 0.5f;
-			else if (worldPos.X + fullExtent.X * 0.5f > DisplayManager.MainDisplayWidth)
-				worldPos.X = DisplayManager.MainDisplayWidth - fullExtent.X * 0.5f;
+			if (screenPos.X - fullExtent.X * 0.5f < 0 && screenPos.X + fullExtent.X * 0.5f > DisplayManager.MainDisplayWidth)
+				screenPos.X = DisplayManager.MainDisplayWidth * 0.5f;
+			else if (screenPos.X - fullExtent.X * 0.5f < 0)
+				screenPos.X = fullExtent.X * 0.5f;
+			else if (screenPos.X + fullExtent.X * 0.5f > DisplayManager.MainDisplayWidth)
+				screenPos.X = DisplayManager.MainDisplayWidth - fullExtent.X * 0.5f;
 
 			// Vertical clamps
-			if (worldPos.Y - fullExtent.Y * 0.5f < 0)
-				worldPos.Y = fullExtent.Y * 0.5f;
-			if (worldPos.Y + fullExtent.Y * 0.5f > DisplayManager.MainDisplayHeight)
-				worldPos.Y = DisplayManager.MainDisplayHeight - fullExtent.Y * 0.5f;
+			if (screenPos.Y - fullExtent.Y * 0.5f < 0)
+				screenPos.Y = fullExtent.Y * 0.5f;
+			if (screenPos.Y + fullExtent.Y * 0.5f > DisplayManager.MainDisplayHeight)
+				screenPos.Y = DisplayManager.MainDisplayHeight - fullExtent.Y * 0.5f;
 
 			// Lines are drawn top-down from the top of the clamped block, each centred on
-			// worldPos.X.
-			float y = worldPos.Y - fullExtent.Y * 0.5f;
+			// screenPos.X.
+			float y = screenPos.Y - fullExtent.Y * 0.5f;
 
 			foreach (string m in Messages)
 			{
 				Sce.PlayStation.Core.Vector2 extents = font.GetTextExtents(m, Scale, alpha);
-				font.DrawText(m, worldPos.X - extents.X * 0.5f, y, 0.1f, Colour, Scale, alpha);
+				font.DrawText(m, screenPos.X - extents.X * 0.5f, y, 0.1f, Colour, Scale, alpha);
 				y += extents.Y;
 			}
 		}
