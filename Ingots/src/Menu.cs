@@ -42,19 +42,19 @@ namespace Ingots
 			}
 
 			// Stagger the animations by the vertical position of each actor.
-			float maxHeight = float.MaxValue;
-			float minHeight = float.MinValue;
+			float topY = float.MaxValue;
+			float bottomY = float.MinValue;
 			foreach (UIActor actor in actors)
 			{
-				maxHeight = Math.Min(maxHeight, actor.centrePos.Y);
-				minHeight = Math.Max(minHeight, actor.centrePos.Y);
+				topY = Math.Min(topY, actor.centrePos.Y);
+				bottomY = Math.Max(bottomY, actor.centrePos.Y);
 			}
 			foreach (UIActor actor in actors)
 			{
 				if (actor.animation != null)
 				{
 					// With every actor at the same height they all start first, as 0/0 would give NaN.
-					float delayT = minHeight > maxHeight ? (actor.centrePos.Y - maxHeight) / (minHeight - maxHeight) : 0.0f;
+					float delayT = bottomY > topY ? (actor.centrePos.Y - topY) / (bottomY - topY) : 0.0f;
 					if (flipped)
 						delayT = 1.0f - delayT;
 					actor.animation.startDelay = delayT * stagger;

@@ -105,8 +105,7 @@ namespace Ingots
 		
 		public void TransitionInCommon(bool forMainMenu)
 		{
-			float desiredScale = forMainMenu ? 1.0f : smallLogoScale;
-			logoScale = desiredScale;
+			logoScale = forMainMenu ? 1.0f : smallLogoScale;
 			logo.size = logoDefaultSize * logoScale;
 			logo.topLeftPos = new Vector2((DisplayManager.MainDisplayWidth - logo.size.X) * 0.5f, logoStandoff*logoScale);
 
@@ -178,12 +177,12 @@ namespace Ingots
 			mainMenu = new MainMenu(World, null);
 
 			World.UnhandledTouch += delegate(TouchManager.Touch touch) {
-				bool didSkipAnim;
+				bool nothingAnimating;
 				// Keep skipping until a full pass finds nothing animating, because a Completed
 				// handler may start new animations on skip.
 				do
 				{
-					didSkipAnim = true;
+					nothingAnimating = true;
 					foreach (Entity entity in World.AllEntities)
 					{
 						if (entity is UIPage)
@@ -192,12 +191,12 @@ namespace Ingots
 							if (page.IsAnythingAnimatingRecursive())
 							{
 								page.SkipAllAnimations();
-								didSkipAnim = false;
+								nothingAnimating = false;
 							}
 						}
 					}
 				}
-				while (!didSkipAnim);
+				while (!nothingAnimating);
 			};
 		}
 
@@ -301,8 +300,8 @@ namespace Ingots
 				return;
 			}
 			
-			bool spawnPresents = mainMenu.endSequenceMenu.WantCoinWaterfall();
-			if (spawnPresents)
+			bool coinWaterfall = mainMenu.endSequenceMenu.WantCoinWaterfall();
+			if (coinWaterfall)
 			{
 				// Between 0 and 14 coins per frame, spread across x from -5 to 5. Otherwise there
 				// is a 5% chance per frame of one coin at the centre.
@@ -329,21 +328,21 @@ namespace Ingots
 			}
 
 			Vector3 targetOffset = new Vector3(0.0f, 0.0f, 0.0f);
-			if (spawnPresents)
+			if (coinWaterfall)
 			{
 				targetOffset = new Vector3(0.0f, -5.0f, 0.0f);
 			}
 
-			Vector3 targetPosition = targetOffset;
-			Vector3 cameraPosition = targetOffset + new Vector3(0.0f, 0.0f, 16.0f);
+			Vector3 goalCameraTarget = targetOffset;
+			Vector3 goalCameraPos = targetOffset + new Vector3(0.0f, 0.0f, Settings.MenuCameraDist);
 			float lagFactor = 0.3f;
 			// Moves 30% of the way to the goal each frame. The fixed Y offset is added to both
 			// position and target, so it shifts the view without tilting it.
-			cameraPos = cameraPos * (1.0f - lagFactor) + cameraPosition * lagFactor;
-			cameraTarget = cameraTarget * (1.0f - lagFactor) + targetPosition * lagFactor;
+			cameraPos = cameraPos * (1.0f - lagFactor) + goalCameraPos * lagFactor;
+			cameraTarget = cameraTarget * (1.0f - lagFactor) + goalCameraTarget * lagFactor;
 			menuCamera.SetLookAt(
-								 cameraPos    		+ new Vector3(0.0f, -25.47f, 0.0f),
-								 cameraTarget 		+ new Vector3(0.0f, -25.47f, 0.0f),
+								 cameraPos    		+ new Vector3(0.0f, Settings.InitialYScrollMenu, 0.0f),
+								 cameraTarget 		+ new Vector3(0.0f, Settings.InitialYScrollMenu, 0.0f),
 								 new Vector3(0.0f, 1.0f, 0.0f));
 		}
 

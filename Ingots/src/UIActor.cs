@@ -122,8 +122,7 @@ namespace Ingots
 			int a = (int) ( colour >> 24 ) & 0xff;
 			a = (int) (a * alpha);
 			a = Math.Min( Math.Max( a, 0 ), 0xff );
-			colour = (uint) ( a << 24 ) | ( colour & 0xffffff );
-			return colour;
+			return (uint) ( a << 24 ) | ( colour & 0xffffff );
 		}
 
 		/// <summary>
@@ -138,16 +137,16 @@ namespace Ingots
 			int d = (int) ( colourA >> 24 & 0xff );
 			
 			int e = (int) ( colourB        & 0xff );
-			int n = (int) ( colourB >>  8  & 0xff );
-			int p = (int) ( colourB >> 16 & 0xff );
-			int s = (int) ( colourB >> 24 & 0xff );
+			int f = (int) ( colourB >>  8  & 0xff );
+			int g = (int) ( colourB >> 16 & 0xff );
+			int h = (int) ( colourB >> 24 & 0xff );
 			
 			lerp = Math.Min( Math.Max( lerp, 0.0f ), 1.0f );
 			float t = 1.0f - lerp;
 			int aa = (int) ( a * t + e * lerp  );
-			int bb = (int) ( b * t + n * lerp );
-			int cc = (int) ( c * t + p * lerp );
-			int dd = (int) ( d * t + s * lerp );
+			int bb = (int) ( b * t + f * lerp );
+			int cc = (int) ( c * t + g * lerp );
+			int dd = (int) ( d * t + h * lerp );
 			
 			return (uint) ( aa | bb << 8 | cc << 16 | dd << 24 );
 		}
@@ -165,8 +164,8 @@ namespace Ingots
 				// The size.Y check avoids a divide by zero when the parent has no height.
 				if( autoFillAspect > 0.0f && size.Y > 0.0f )
 				{
-					float a = size.X / size.Y;
-					if( a > autoFillAspect )
+					float aspect = size.X / size.Y;
+					if( aspect > autoFillAspect )
 					{
 						size.X = size.Y * autoFillAspect;
 					}

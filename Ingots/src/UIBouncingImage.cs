@@ -64,10 +64,10 @@ namespace Ingots
 			// Abs of sine keeps the offset between 0 and bounceHeight, so it bounces one way along
 			// direction and never crosses back. The image moves by half the trailing padding, so
 			// the padding is twice the offset.
-			float xOff = bounceHeight * (float)Math.Abs(Math.Sin(bounceTime * bounceSpeed));
+			float bounceOffset = bounceHeight * (float)Math.Abs(Math.Sin(bounceTime * bounceSpeed));
 
-			padding.Z = direction.X * xOff * 2.0f;
-			padding.W = direction.Y * xOff * 2.0f;
+			padding.Z = direction.X * bounceOffset * 2.0f;
+			padding.W = direction.Y * bounceOffset * 2.0f;
 		}
 	}
 }

@@ -41,10 +41,10 @@ namespace Ingots
 				// Example: a 120-wide texture with 10-pixel overscan on each side in a 200-wide
 				// box gives a scale of 2, so 40 pixels are drawn beyond the box in total.
 				Vector2 overScale = size / imageSize;
-				Vector2 conSize = size + ( overScan.Xy + overScan.Zw ) * overScale;
+				Vector2 drawSize = size + ( overScan.Xy + overScan.Zw ) * overScale;
 				DrawingTools.Draw2DQuad(
 					new Vector3( topLeftRenderPos - overScan.Xy * overScale * renderScale, 0.01f ),
-					conSize * renderScale,
+					drawSize * renderScale,
 					texture, 
 					BlendAlpha( colour, renderAlpha )
 					);

@@ -257,13 +257,13 @@ namespace Ingots
 					Shader.ActiveShader.SetUniform(Shader.ShaderUniform.CentrePointAndDistance, new Vector4(touchPoint, glowCenter, glowDistance));
 
 					RenderStateManager.SetAdditiveBlending();
-					Vector3 partsStartTopRight = new Vector3(this.centreRenderPos, 0.01f);
+					Vector3 glowCentre = new Vector3(this.centreRenderPos, 0.01f);
 					// Glow texture is scaled by the same ratio as the background, so background
 					// must be set whenever glow is drawn.
 					Vector2 bgScale = this.size / new Vector2(this.background.Width, this.background.Height);
 					Vector2 overlaySize = new Vector2(this.glowTexture.Width, this.glowTexture.Height) * bgScale * this.renderScale * this.iconScale;
-					uint textColour = UIActor.BlendAlpha(this.backgroundColour, this.glowAlpha * this.renderAlpha * 0.5f);
-					DrawingTools.Draw2DQuad(partsStartTopRight - (overlaySize * 0.5f).Xy0, overlaySize, this.glowTexture, textColour, new Vector2(0, 1), new Vector2(1, 0), Shader.ActiveShader);
+					uint glowColour = UIActor.BlendAlpha(this.backgroundColour, this.glowAlpha * this.renderAlpha * 0.5f);
+					DrawingTools.Draw2DQuad(glowCentre - (overlaySize * 0.5f).Xy0, overlaySize, this.glowTexture, glowColour, new Vector2(0, 1), new Vector2(1, 0), Shader.ActiveShader);
 					RenderStateManager.SetNormalBlending();
 				}
 

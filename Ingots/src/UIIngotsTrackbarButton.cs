@@ -80,11 +80,11 @@ namespace Ingots
 				Shader.ActiveShader.SetUniform(Shader.ShaderUniform.CentrePointAndDistance, new Vector4(touchPoint, glowCenter, glowDistance));
 
 				RenderStateManager.SetAdditiveBlending();
-				Vector3 partsStartTopRight = new Vector3(this.centreRenderPos, 0.01f);
+				Vector3 glowCentre = new Vector3(this.centreRenderPos, 0.01f);
 				// Unlike the button, the overlay is not scaled to the background size.
 				Vector2 overlaySize = new Vector2(this.glowTexture.Width, this.glowTexture.Height) * this.renderScale;
-				uint textColour = UIActor.BlendAlpha(this.backgroundColour, this.glowAlpha * this.renderAlpha * 0.5f);
-				DrawingTools.Draw2DQuad(partsStartTopRight - (overlaySize * 0.5f).Xy0, overlaySize, this.glowTexture, textColour, new Vector2(0, 1), new Vector2(1, 0), Shader.ActiveShader);
+				uint glowColour = UIActor.BlendAlpha(this.backgroundColour, this.glowAlpha * this.renderAlpha * 0.5f);
+				DrawingTools.Draw2DQuad(glowCentre - (overlaySize * 0.5f).Xy0, overlaySize, this.glowTexture, glowColour, new Vector2(0, 1), new Vector2(1, 0), Shader.ActiveShader);
 				RenderStateManager.SetNormalBlending();
 			}
 

@@ -18,7 +18,7 @@ namespace Ingots
 		public string			text = "";
 		public bool 			wordWrap = false;
 		public TextJustification justification = TextJustification.Centre;
-		public float			wrapWidth = 100.0f; // on sceen coords
+		public float			wrapWidth = 100.0f; // on screen coords
 		
 		public enum TextJustification
 		{

@@ -85,13 +85,13 @@ namespace Ingots
 						float oldValue = currentValue;
 						// With min 0, max 1 and 4 ticks, the value 0.6 rounds to tick 2, then
 						// steps to tick 3 and a value of 0.75.
-						int clickedTick = (int)Math.Round((currentValue - minValue) * (float)numTicks / (maxValue - minValue));
+						int clickedTick = (int)Math.Round((currentValue - minValue) * numTicks / (maxValue - minValue));
 						clickedTick += 1;
 						if (clickedTick > numTicks)
 						{
 							clickedTick = 0;
 						}
-						currentValue = minValue + clickedTick * (maxValue - minValue) / (float)numTicks;
+						currentValue = minValue + clickedTick * (maxValue - minValue) / numTicks;
 
 						if (oldValue != currentValue)
 						{
@@ -166,7 +166,7 @@ namespace Ingots
 			if (litTick != null && unlitTick != null)
 			{
 				Vector2 tickSize = new Vector2 (unlitTick.Width, unlitTick.Height);
-				int litTicks = (int)Math.Round((currentValue - minValue) * (float)numTicks / (maxValue - minValue));
+				int litTicks = (int)Math.Round((currentValue - minValue) * numTicks / (maxValue - minValue));
 
 				Vector2 tickTopLeft = topLeftRenderPos;
 				// The tick row is right-aligned, starting tickStandoff in from the right edge. The
@@ -238,7 +238,7 @@ namespace Ingots
 
 		public override string ToString ()
 		{
-			return string.Format("{0}[{1}, {2}{3}]", "" + this.GetType().Name, text, centrePos, visible ? "" : ", invisible" );
+			return string.Format("{0}[{1}, {2}{3}]", this.GetType().Name, text, centrePos, visible ? "" : ", invisible" );
 		}
 	}
 }
