@@ -51,15 +51,15 @@ public class AppMain
 
 		//Now load the rest of the assets..
 
-		PSSCommon.Shaders.LoadProgressCallback bootProgress = delegate() { PSSCommon.Renderer.RenderFrame(); };
+		PSSCommon.Shaders.LoadProgressCallback shaderLoadProgress = delegate() { PSSCommon.Renderer.RenderFrame(); };
 		// Each load step calls back into RenderFrame, which keeps the boot sequence drawing while
 		// shaders load.
-		PSSCommon.Shaders.LoadOtherShaders(bootProgress);
+		PSSCommon.Shaders.LoadOtherShaders(shaderLoadProgress);
 
 		Assets.Common = new CommonAssets();
 
-		PSSCommon.AssetSet.LoadProgressCallback bootProgress2 = delegate(){ PSSCommon.Renderer.RenderFrame(); };
-        	Assets.Common.Load(bootProgress2); 
+		PSSCommon.AssetSet.LoadProgressCallback assetLoadProgress = delegate(){ PSSCommon.Renderer.RenderFrame(); };
+        	Assets.Common.Load(assetLoadProgress); 
 
         	Assets.LoadVaultAssets(2);
    
@@ -74,7 +74,7 @@ public class AppMain
         	//Other settings
 
         	PSSCommon.Renderer.lockTo30FPS = true;
-        	PSSCommon.Shaders.AllowedRenderingFeatures = PSSCommon.Shaders.RenderingFeatures.Default;;    
+        	PSSCommon.Shaders.AllowedRenderingFeatures = PSSCommon.Shaders.RenderingFeatures.Default;    
 
 		//Execute
         	GameState.LoadGameData();

@@ -76,8 +76,8 @@ namespace Ingots
 			// Quest games only: a black 30x30 quad at backPolyPos goes behind the mesh.
 			if (gameScene != null && gameScene.GameParams.gameType == GameScene.GameType.Story) {
 				// draw the black background to cover the test pattern
-				Matrix4 test_m = Matrix4.Translation(backPolyPos);
-				DrawingTools.Draw3DQuad(test_m, new Vector2(30,30), Common.BlackTexture, uint.MaxValue);
+				Matrix4 backPolyMatrix = Matrix4.Translation(backPolyPos);
+				DrawingTools.Draw3DQuad(backPolyMatrix, new Vector2(30,30), Common.BlackTexture, uint.MaxValue);
 			}
 			
 			// render mountain separately so we can do scroll effect

@@ -88,7 +88,7 @@ namespace Ingots
 			float v1 = wrapX;
 			float u2 = 1.0f;
 			float v2 = 0.0f;
-			uint swap = 0x00ffffff;
+			uint transparentWhite = 0x00ffffff;
 			uint normal = 0xffffffff;
 			int numVerts = 0;
 			for( int i = 0; i < stripScroll.Length; i++ )
@@ -133,7 +133,7 @@ namespace Ingots
 			v[numVerts].TexCoords0 = new Vector2( u2, v1 );
 			numVerts++;
 			v[numVerts].Position = pos + zaxis;
-			v[numVerts].Colour = swap;
+			v[numVerts].Colour = transparentWhite;
 			v[numVerts].TexCoords0 = new Vector2( u, v2 );
 			numVerts++;
 			v[numVerts].Position = pos + xaxis;
@@ -141,11 +141,11 @@ namespace Ingots
 			v[numVerts].TexCoords0 = new Vector2( u2, v1 );
 			numVerts++;
 			v[numVerts].Position = pos + zaxis;
-			v[numVerts].Colour = swap;
+			v[numVerts].Colour = transparentWhite;
 			v[numVerts].TexCoords0 = new Vector2( u, v2 );
 			numVerts++;
 			v[numVerts].Position = pos + xaxis + zaxis;
-			v[numVerts].Colour = swap;
+			v[numVerts].Colour = transparentWhite;
 			v[numVerts].TexCoords0 = new Vector2( u2, v2 );
 			numVerts++;	
 			prim.SetData<VertexPCT>( ref v, numVerts );
@@ -186,8 +186,8 @@ namespace Ingots
 			int strip = (int)( ( x + width * 0.5f ) / stripWidth );
 			strip = Math.Min( Math.Max( strip, 0 ), numStrips - 1 );
 			const float stripMove = 0.25f;
-			float stripMove2 = (float)prng.NextDouble() * 0.01f;
-			stripScroll[strip] += stripMove2 * stripMove;
+			float randomPush = (float)prng.NextDouble() * 0.01f;
+			stripScroll[strip] += randomPush * stripMove;
 			
 			float coinLeft = strip * stripWidth - width * 0.5f;
 			float coinRight = coinLeft + stripWidth;
@@ -195,7 +195,7 @@ namespace Ingots
 			
 			// Prizes in the pushed strip move forward by the same random amount the strip texture
 			// scrolls, scaled from UV to world units.
-			float pushDistance = stripMove2 * height;
+			float pushDistance = randomPush * height;
 			
 			// check for prizes
 			for( int i = 0; i < maxPrizes; i++ )

@@ -69,7 +69,7 @@ namespace Ingots
 		int numCoinsInHeightfield;
 
 		// Rendering
-		VertexPCT[] verts = new VertexPCT[400 * 6];
+		VertexPCT[] verts = new VertexPCT[maxCoins * 6];
 		HSDynamicPrimitive prim;
 		HSTexture pileTex;
 		Sce.PlayStation.Core.Graphics.FrameBuffer pileFB;
@@ -131,14 +131,14 @@ namespace Ingots
 			}
 			else
 			{
-				float gradient = (float)(Math.PI) / 256.0f;
-				float curvage = 1.5f;
+				float gradient = (float)Math.PI / pileHeightfieldWidth;
+				float curveDepth = 1.5f;
 
 				for (int i = 0; i < pileHeightfieldWidth; i++)
 				{
 					// The curved floor is highest at both edges and lowest in the middle: sin runs
 					// from 0 up to 1 and back across the columns.
-					pileHeightfield[i] = -halfHeight + layerMargin + ((1 - (float)Math.Sin(i * gradient)) * curvage);
+					pileHeightfield[i] = -halfHeight + layerMargin + ((1 - (float)Math.Sin(i * gradient)) * curveDepth);
 				}
 			}
 		}
@@ -255,7 +255,7 @@ namespace Ingots
 			}
 
 			// Margin becomes the mean height of the whole pile.
-			margin *= 1.0f / 256f;
+			margin *= 1.0f / pileHeightfieldWidth;
 
 			bool coinHit = false;
 
@@ -299,7 +299,7 @@ namespace Ingots
 
 					dropPosHeight = pileHeightfield[xIndex];
 
-					bool aboveMargin = coinPos[i].Y > pileCollisionCutoff[xIndex];
+					bool aboveCutoff = coinPos[i].Y > pileCollisionCutoff[xIndex];
 
 					float heightDiff = dropPosHeight - coinPos[i].Y;
 					if (heightDiff > 0 && coinNoCollisionTimer[i] == 0)
@@ -308,7 +308,7 @@ namespace Ingots
 
 						// Collision!
 
-						if (coinBounceCount[i] == 0 || aboveMargin)
+						if (coinBounceCount[i] == 0 || aboveCutoff)
 						{
 							if (heightDiff < coinVel[i].Y * 5)
 							{

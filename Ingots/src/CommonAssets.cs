@@ -107,10 +107,10 @@ namespace Ingots
 
 		public AudioSample PhilosophersStonePowerup;
 		
-		public AudioSample[] CoinDropLow = new AudioSample[9];
+		public AudioSample[] CoinDropLow = new AudioSample[numCoinDropLowSamples];
 		public const int numCoinDropLowSamples = 9;
 
-		public AudioSample[] CoinDropHigh = new AudioSample[11];
+		public AudioSample[] CoinDropHigh = new AudioSample[numCoinDropHighSamples];
 		public const int numCoinDropHighSamples = 11;
 
 		public AudioSample BlockExplode1;

@@ -60,11 +60,11 @@ namespace Ingots
 		/// Indices 0-29 are quest stages and 30-49 bonus vault stages; GetStage and the clear
 		/// checks hard-code these bounds.
 		/// </summary>
-		public StageData[] storyStage = new StageData[50];
+		public StageData[] storyStage = new StageData[Settings.NumStoryStages];
 		/// <summary>
 		/// Addressed from outside as 1000-1029; GetStage subtracts 1000.
 		/// </summary>
-		public StageData[] puzzleStage = new StageData[30];	
+		public StageData[] puzzleStage = new StageData[Settings.NumPuzzleStages];	
 		
 		public int EffectVolume = 80; 
 		public int MusicVolume = 80;
@@ -81,14 +81,14 @@ namespace Ingots
 			{
 			}
 			
-			public HiscoreData(int s, string n)
+			public HiscoreData(int score, string name)
 			{
-				score = s;
-				name = n;
+				this.score = score;
+				this.name = name;
 			}
 		}
 		
-		public HiscoreData[] scoreAttackHiscores = new HiscoreData[10];
+		public HiscoreData[] scoreAttackHiscores = new HiscoreData[Settings.NumHiscores];
 		
 		public string language = "";
 		public bool reverseOrientation = false;
@@ -154,13 +154,13 @@ namespace Ingots
 			if( index >= 1000 )
 			{
 				int puzzleIndex = index - 1000;
-				if( puzzleIndex < 30 )
+				if( puzzleIndex < Settings.NumPuzzleStages )
 				{
 					return puzzleStage[puzzleIndex];
 				}
 			}
 			else
-			if( index < 50 )
+			if( index < Settings.NumStoryStages )
 			{
 				return storyStage[index];
 			}
@@ -181,7 +181,7 @@ namespace Ingots
 		
 		public bool AreAllBonusStagesClear()
 		{
-			for( int s = 30; s < 50; s++ )
+			for( int s = 30; s < Settings.NumStoryStages; s++ )
 			{
 				if( !storyStage[s].IsCleared() )
 				{
@@ -193,7 +193,7 @@ namespace Ingots
 		
 		public bool AreAllPuzzleStagesClear()
 		{
-			for( int s = 0; s < 30; s++ )
+			for( int s = 0; s < Settings.NumPuzzleStages; s++ )
 			{
 				if( !puzzleStage[s].IsCleared() )
 				{
@@ -262,7 +262,7 @@ namespace Ingots
 		
 		public bool IsFirstTimeInQuestMode()
 		{
-			for( int s = 0; s < 50; s++ )
+			for( int s = 0; s < Settings.NumStoryStages; s++ )
 			{
 				if( storyStage[s].IsCleared() )
 				{
@@ -303,8 +303,8 @@ namespace Ingots
 				int puzzleIndex = index - 10000 - puzzleStageOffset;
 				int puzzleCol = puzzleIndex / 5;
 				int puzzleRow = puzzleIndex % 5;
-				int g_grid_w = 6;
-				int g_grid_h = 5;
+				int puzzleGridColumns = 6;
+				int puzzleGridRows = 5;
 				
 				// horizontal
 				
@@ -312,7 +312,7 @@ namespace Ingots
 				{
 					UnlockStage( puzzleStageOffset + ( ( puzzleCol - 1 ) * 5 ) + puzzleRow );
 				}
-				if( puzzleCol < g_grid_w - 1 )
+				if( puzzleCol < puzzleGridColumns - 1 )
 				{
 					UnlockStage( puzzleStageOffset + ( ( puzzleCol + 1 ) * 5 ) + puzzleRow );
 				}
@@ -322,7 +322,7 @@ namespace Ingots
 				{
 					UnlockStage( puzzleStageOffset + ( puzzleCol * 5 ) + ( puzzleRow - 1 ) );
 				}
-				if( puzzleRow < g_grid_h - 1 )
+				if( puzzleRow < puzzleGridRows - 1 )
 				{
 					UnlockStage( puzzleStageOffset + ( puzzleCol * 5 ) + ( puzzleRow + 1 ) );
 				}
@@ -346,17 +346,17 @@ namespace Ingots
 		/// </summary>
 		public string CalculateHash()
 		{
-			string h = Hash;
+			string savedHash = Hash;
 			Hash = "";
 			
 			StringBuilder sb = new StringBuilder();
 				
-			XmlSerializer s = new XmlSerializer( typeof(GameData) );
+			XmlSerializer serializer = new XmlSerializer( typeof(GameData) );
 			using( MemoryStream stream = new MemoryStream() )
 			{
 				using( TextWriter w = new StreamWriter( stream ) )
 				{
-					s.Serialize( w, this );
+					serializer.Serialize( w, this );
 					w.Close();
 				}
 				
@@ -369,7 +369,7 @@ namespace Ingots
 				}
 			}
 			
-			Hash = h;
+			Hash = savedHash;
 			return sb.ToString();
 		}
 		
@@ -379,12 +379,12 @@ namespace Ingots
 			// content.
 			Hash = CalculateHash();
 			
-			XmlSerializer s = new XmlSerializer( typeof(GameData) );
+			XmlSerializer serializer = new XmlSerializer( typeof(GameData) );
 			using( MemoryStream stream = new MemoryStream() )
 			{
 				using( TextWriter w = new StreamWriter( stream ) )
 				{
-					s.Serialize( w, this );
+					serializer.Serialize( w, this );
 					w.Close();
 				}
 				
@@ -417,8 +417,7 @@ namespace Ingots
 			// No save files available, or all were corrupt
 			Console.WriteLine( "All save game files " + filename + " not found or corrupt - loading defaults" );
 			
-			GameData newGameData = new GameData();
-			return newGameData;
+			return new GameData();
 		}
 		
 		private static GameData LoadInternal( string filename )
@@ -431,10 +430,10 @@ namespace Ingots
 			
 			try
 			{
-				XmlSerializer s = new XmlSerializer( typeof(GameData) );
+				XmlSerializer serializer = new XmlSerializer( typeof(GameData) );
 				using( TextReader r = new StreamReader( filename ) )
 				{
-					GameData loadData = (GameData)s.Deserialize( r );
+					GameData loadData = (GameData)serializer.Deserialize( r );
 					r.Close();
 					
 					// Version is checked before the hash, since older layouts would hash

@@ -6,8 +6,6 @@ namespace Ingots
 	{
 		public static string FormatCurrency(int val)
 		{
-			val.ToString();
-
 			string str;
 
 			// German output puts a space after the symbol.

@@ -58,7 +58,7 @@ namespace Ingots
 			float a = alpha * fade;
 
 			// Alpha goes in the top byte over white RGB; a = 0.5 gives 0x7FFFFFFF.
-			uint blendCol = (((uint)((float)a * 255f)) << 24) | 0x00FFFFFF;
+			uint blendCol = (((uint)(a * 255f)) << 24) | 0x00FFFFFF;
 			
 			DrawingTools.Draw3DQuad(this.Matrix, new Vector2(3f,3f), Common.RingGlowTexture, blendCol);			
 			
