@@ -98,12 +98,12 @@ namespace Ingots {
 			public override bool IsFailureOnly() { return true; }
 		}
 		
-		bool	DebugCameraDist	= false;
+		bool	useDebugCameraDist	= false;
 
 		private Vector3		CameraPos;
 		private Vector3		CameraTarget;
 		private Camera		GameCamera			= new Camera();
-		private float		scrollY				= -32.47f;
+		private float		scrollY				= Settings.InitialYScroll;
 		private float		scrollYVel			= 0;
 		private float		focusY				= -100000;
 		
@@ -343,7 +343,7 @@ namespace Ingots {
 			
 			if( GameParams.gameType == GameType.ScoreAttack )
 			{
-				cascade	= new CoinCascade(_GameOverBonusVaultUnlockLength, 4);
+				cascade	= new CoinCascade(10.0f, 4);
 				cascade.Matrix	= Matrix4.Translation( new Vector3(0,-43.0f,0) );
 				World.Add(cascade);
 			}
@@ -372,7 +372,7 @@ namespace Ingots {
 		}
 		
 		public static CoinLayer CreateFurniture(EntityWorld world, bool curvedCoinLayer) {
-			float scrollOffset	= -15.5f - 0.0f;
+			float scrollOffset	= -15.5f;
 			
 			Background	bg	= new Background();
 			world.Add( bg );
@@ -481,7 +481,7 @@ namespace Ingots {
 				gamePaused	= false;
 				tutorialDone = true;
 			};
-			tutorialMenu.TransitionIn( (TutorialMenu.TutorialType)(TutorialMenu.TutorialType.StageTutorial0 + stageIndex), GameParams );
+			tutorialMenu.TransitionIn( TutorialMenu.TutorialType.StageTutorial0 + stageIndex, GameParams );
 			
 			State		= FlowState.IntroTutorial;
 		}
@@ -515,7 +515,7 @@ namespace Ingots {
 			}
 			
 			var lookAt			= new Vector3( 0, 0, 0 );
-			var cameraDist		= DebugCameraDist ? 25.0f : GetGameCameraDist();
+			var cameraDist		= useDebugCameraDist ? 25.0f : GetGameCameraDist();
 			var desiredCameraTarget	= lookAt;
 			var desiredCameraPos= lookAt + new Vector3( 0, 0, cameraDist );
 			var lerp			= 0.3f;
@@ -546,10 +546,10 @@ namespace Ingots {
 				// The first tap jumps to the middle of the intro and a later tap skips it.
 				if( TouchManager.WasPointPressed(Vector2.Zero, new Vector2( DisplayManager.MainDisplayWidth, DisplayManager.MainDisplayHeight ) ) )
 				{
-					if( StateTimer > 1.25f )
+					if( StateTimer > IntroLength*0.5f )
 					{
 						Assets.Common.MenuTap.PlayOneShot();
-						StateTimer = 1.25f;
+						StateTimer = IntroLength*0.5f;
 					}
 					else
 					{
@@ -674,9 +674,9 @@ namespace Ingots {
 								GameGrid.CellType minType = GameGrid.CellType.Empty;
 								GameScene.Target removeInOrderTarget = null;
 								
-								foreach (var target2 in GetAllTargets()) {
-									if (target2 is GameScene.RemoveInOrderTarget) {
-										removeInOrderTarget	= target2;
+								foreach (var otherTarget in GetAllTargets()) {
+									if (otherTarget is GameScene.RemoveInOrderTarget) {
+										removeInOrderTarget	= otherTarget;
 										minType	= grid.GetMinCellType();
 										break;
 									}
@@ -685,9 +685,9 @@ namespace Ingots {
 								// Looks for a hallmark the player may still remove. With a
 								// remove-in-order target as well, only hallmarks on the lowest
 								// remaining ingot type count.
-								for( int y = 0; y < 80; y++ )
+								for( int y = 0; y < GameGrid.gridHeight; y++ )
 								{
-									for( int x = 0; x < 10; x++ )
+									for( int x = 0; x < GameGrid.gridWidth; x++ )
 									{
 										if( grid.cells[x,y].type != GameGrid.CellType.Empty )
 										{
@@ -734,9 +734,9 @@ namespace Ingots {
 								{
 									bool changeExists	= false;
 									
-									for( int y = 0; y < 80; y++ )
+									for( int y = 0; y < GameGrid.gridHeight; y++ )
 									{
-										for( int x = 0; x < 10; x++ )
+										for( int x = 0; x < GameGrid.gridWidth; x++ )
 										{
 											if( grid.cells[x,y].type != GameGrid.CellType.Empty )
 											{
@@ -817,9 +817,9 @@ namespace Ingots {
 								
 								bool	foundOne	= false;
 								
-								for( int y = 0; y < 80; y++ )
+								for( int y = 0; y < GameGrid.gridHeight; y++ )
 								{
-									for( int x = 0; x < 10; x++ )
+									for( int x = 0; x < GameGrid.gridWidth; x++ )
 									{
 										if( ( grid.cells[x,y].type == GameGrid.CellType.Bronze && dontTouchBottomTarget.applyToBronze  )||
 											( grid.cells[x,y].type == GameGrid.CellType.Silver && dontTouchBottomTarget.applyToSilver  )||
@@ -875,9 +875,9 @@ namespace Ingots {
 											// neighbours are all settled cells of the ring's type.
 											// Borders are skipped so the neighbour checks stay
 											// inside the 10x80 grid.
-											for( int y = 1; y < 79; y++ )
+											for( int y = 1; y < GameGrid.gridHeight - 1; y++ )
 											{
-												for( int x = 1; x < 9; x++ )
+												for( int x = 1; x < GameGrid.gridWidth - 1; x++ )
 												{
 													if( grid.cells[x,y].type == GameGrid.CellType.Empty )
 													{
@@ -1027,7 +1027,7 @@ namespace Ingots {
 										GameState.Current.lastScoreAttackScore	= currentScore;
 										// Index 9 is the tenth and lowest high score entry, so
 										// beating it skips the fail screen.
-										if( currentScore > GameState.Current.scoreAttackHiscores[9].score )
+										if( currentScore > GameState.Current.scoreAttackHiscores[Settings.NumHiscores - 1].score )
 										{
 											showFailScreen	= false;
 										}
@@ -1144,7 +1144,7 @@ namespace Ingots {
 
 							} else {
 								// Round outro; for score attack this leads to StartNextRound.
-								StateTimer	= 2.5f;
+								StateTimer	= OutroLength;
 								State		= FlowState.RoundOutro;
 							}
 						}
@@ -1234,10 +1234,10 @@ namespace Ingots {
 					
 				if( isScreenTapped )
 				{
-					if( StateTimer > 1.25f )
+					if( StateTimer > OutroLength*0.5f )
 					{
 						Assets.Common.MenuTap.PlayOneShot();
-						StateTimer = 1.25f;
+						StateTimer = OutroLength*0.5f;
 					}
 					else
 					{
@@ -1712,7 +1712,7 @@ namespace Ingots {
 				{
 					returnState	= MenuScene.MenuState.MainMenu;
 				}
-				else if( currentScore > GameState.Current.scoreAttackHiscores[9].score )
+				else if( currentScore > GameState.Current.scoreAttackHiscores[Settings.NumHiscores - 1].score )
 				{
 					returnState	= MenuScene.MenuState.HiscoreEntry;
 				}
@@ -1896,9 +1896,9 @@ namespace Ingots {
 				break;
 			}
 			
-			int	isHiscore = 0;
+			int	beatenHiscore = 0;
 			if (GameParams.gameType == GameType.ScoreAttack) {
-				isHiscore = GetBeatenHiscore();
+				beatenHiscore = GetBeatenHiscore();
 			}
 			
 			const float aspect	= 1.0f;
@@ -1956,16 +1956,16 @@ namespace Ingots {
 					message	= string.Format( PSSCommon.LocalisationManager.Translate("%GAME_STAGE%"), (GameParams.StageIndex + 1).ToString("d2") );
 				}
 				
-				float	alpha = GetSmoothedProgressSegmentWithOvershoot( stateAnimLerp, 0.1f, 0.4f, 0.5f ) *
+				float	messageScale = GetSmoothedProgressSegmentWithOvershoot( stateAnimLerp, 0.1f, 0.4f, 0.5f ) *
 						GetSmoothedProgressSegmentWithOvershoot( 1.0f-stateAnimLerp, 0.3f, 0.4f, 0.5f );
 				
 				int	alphaLite	= (int)(255.0f*GetSmoothedProgressSegment( stateAnimLerp, 0.0f, 0.2f )*(1.0f-GetSmoothedProgressSegment( stateAnimLerp, 0.7f, 0.8f )));
 				
-				uint	colLite		= (uint)((int)(alphaLite)<<24|(0xFFFFFF));
+				uint	colLite		= (uint)(alphaLite<<24|(0xFFFFFF));
 				
-				extents	= hugeFont.GetTextExtents( message, alpha, aspect );
+				extents	= hugeFont.GetTextExtents( message, messageScale, aspect );
 				
-				hugeFont.DrawText(message, (DisplayManager.MainDisplayWidth-extents.X)*0.5f, starpos.Y-extents.Y*0.5f, 0.1f, colLite, alpha, aspect);
+				hugeFont.DrawText(message, (DisplayManager.MainDisplayWidth-extents.X)*0.5f, starpos.Y-extents.Y*0.5f, 0.1f, colLite, messageScale, aspect);
 			}
 			
 			
@@ -1979,17 +1979,17 @@ namespace Ingots {
 				
 				string[]	message	= PSSCommon.LocalisationManager.Translate("%GAME_TARGET_ACHIEVED%").Split('\n');
 				
-				float alpha = GetSmoothedProgressSegmentWithOvershoot( stateAnimLerp, 0.1f, 0.4f, 0.5f ) *
+				float messageScale = GetSmoothedProgressSegmentWithOvershoot( stateAnimLerp, 0.1f, 0.4f, 0.5f ) *
 						GetSmoothedProgressSegmentWithOvershoot( 1.0f-stateAnimLerp, 0.3f, 0.4f, 0.5f );
 				
 				int	alphaLite	= (int)(255.0f*GetSmoothedProgressSegment( stateAnimLerp, 0.0f, 0.2f )*(1.0f-GetSmoothedProgressSegment( stateAnimLerp, 0.7f, 0.8f )));
 				
-				uint	colLite		= (uint)((int)(alphaLite)<<24|(0xFFFFFF));
+				uint	colLite		= (uint)(alphaLite<<24|(0xFFFFFF));
 				
 				DrawCentredText(	message,
 								new Vector2(DisplayManager.MainDisplayWidth*0.5f, DisplayManager.MainDisplayHeight*0.5f),
 								hugeFont, colLite,
-								alpha, aspect );
+								messageScale, aspect );
 			}
 			
 			if( State == FlowState.GameOver )
@@ -1998,7 +1998,7 @@ namespace Ingots {
 				
 				if( GameParams.gameType == GameType.ScoreAttack )
 				{
-					achievedSomething	= isHiscore != 0;
+					achievedSomething	= beatenHiscore != 0;
 				}
 				else if (GameParams.gameType == GameType.Credits) {
 					achievedSomething = true;
@@ -2037,7 +2037,7 @@ namespace Ingots {
 				
 				if( GameParams.gameType == GameType.ScoreAttack )
 				{
-					headline	= isHiscore != 0
+					headline	= beatenHiscore != 0
 						? PSSCommon.LocalisationManager.Translate("%GAME_NEW_HISCORE%").Split('\n') 
 						: PSSCommon.LocalisationManager.Translate("%GAME_OVER%").Split('\n');
 				}
@@ -2073,28 +2073,28 @@ namespace Ingots {
 					titleScale	= Math.Min( titleScale, (DisplayManager.MainDisplayWidth-20)/extents.X );
 				}
 				
-				float	titleAlpha;
+				float	titleDrawScale;
 				int		titleAlphaFade;
 				
 				
 				if( achievedSomething )
 				{
-					titleAlpha		= GetSmoothedProgressSegmentWithOvershoot( stateAnimLerp, 0.1f, 0.2f, 0.3f )*
+					titleDrawScale		= GetSmoothedProgressSegmentWithOvershoot( stateAnimLerp, 0.1f, 0.2f, 0.3f )*
 										GetSmoothedProgressSegmentWithOvershoot( 1.0f-stateAnimLerp, 0.2f, 0.3f, 0.5f )*
 										Math.Min( 1.0f, titleScale/0.75f );
 					titleAlphaFade	= 0xFF;
 				}
 				else
 				{
-					titleAlpha		= GetSmoothedProgressSegmentWithOvershoot( stateAnimLerp, 0.1f, 0.2f, 0.3f )*titleScale;
+					titleDrawScale		= GetSmoothedProgressSegmentWithOvershoot( stateAnimLerp, 0.1f, 0.2f, 0.3f )*titleScale;
 					titleAlphaFade	= (int)(0xFF*GetSmoothedProgressSegment( 1.0f-stateAnimLerp, 0.1f, 0.2f ));
 				}
 				
-				uint	titleColFade		= (uint)((int)(titleAlphaFade)<<24|(0xFFFFFF));
+				uint	titleColFade		= (uint)(titleAlphaFade<<24|(0xFFFFFF));
 				
 				DrawCentredText(	headline, new Vector2(DisplayManager.MainDisplayWidth*0.5f, starSpotY),
 								Assets.Common.HugeTitleFont, titleColFade,
-								titleAlpha, aspect );
+								titleDrawScale, aspect );
 				
 				if (GameParams.gameType != GameType.Credits) {
 					
@@ -2135,7 +2135,7 @@ namespace Ingots {
 						scoreAlphaFade		= (int)(0xFF*GetSmoothedProgressSegment( stateAnimLerp, 0.35f, 0.45f )*(1.0f-GetSmoothedProgressSegment( stateAnimLerp, 0.6f, 0.9f )));
 					}
 					
-					uint	scoreColFade		= (uint)((int)(scoreAlphaFade)<<24|(achievedSomething ? (uint)(0xFFFFFF) : (uint)(0xC7C9C9)));
+					uint	scoreColFade		= (uint)(scoreAlphaFade<<24|(achievedSomething ? (uint)(0xFFFFFF) : (uint)(0xC7C9C9)));
 					
 					extents	= scoreFont.GetTextExtents( score, scoreScale, aspect );
 					
@@ -2152,7 +2152,7 @@ namespace Ingots {
 					yourScoreTextY	+= extents.Y;
 					yourScoreTextY	+= 8;
 					
-					if( isHiscore > 0 )
+					if( beatenHiscore > 0 )
 					{
 						if( GameParams.gameType == GameType.ScoreAttack )
 						{
@@ -2177,13 +2177,13 @@ namespace Ingots {
 						
 						if( GameParams.gameType == GameType.ScoreAttack )
 						{
-							var	oldHiscoreScore	= GameUtils.FormatCurrency(isHiscore);
+							var	oldHiscoreScore	= GameUtils.FormatCurrency(beatenHiscore);
 							
 							float	oldHiscoreScoreScale	= 1.0f;
 
 							int	oldHiscoreScoreAlpha			= (int)(0xFF*GetSmoothedProgressSegment( stateAnimLerp, 0.4f, 0.5f )*(1.0f-GetSmoothedProgressSegment( stateAnimLerp, 0.6f, 0.9f )));
 							
-							uint	oldHiscoreScoreColFade		= (uint)((int)(oldHiscoreScoreAlpha<<24)|(achievedSomething ? (uint)(0x0CA3E1) : (uint)(0x65D2DF)));
+							uint	oldHiscoreScoreColFade		= (uint)((oldHiscoreScoreAlpha<<24)|(achievedSomething ? (uint)(0x0CA3E1) : (uint)(0x65D2DF)));
 							
 							extents	= titleFont.GetTextExtents( oldHiscoreScore, oldHiscoreScoreScale, aspect );
 					
@@ -2207,7 +2207,7 @@ namespace Ingots {
 						float unlockScaleMin = 1.0f;
 						for (int i = 0; i < unlockedMsg.Length; i++) {
 							if (unlockedMsg[i].Length > 0) {
-								unlockScaleMin = (float)Math.Min(unlockScaleMin, DisplayManager.MainDisplayWidth * 0.95f / unlockFont.GetTextExtents(unlockedMsg[i], 1.0f, aspect).X);
+								unlockScaleMin = Math.Min(unlockScaleMin, DisplayManager.MainDisplayWidth * 0.95f / unlockFont.GetTextExtents(unlockedMsg[i], 1.0f, aspect).X);
 							} 
 						}
 						// The unlock text starts at the fitted scale plus 2 and shrinks down to
@@ -2265,7 +2265,7 @@ namespace Ingots {
 				textY	+= extents.Y+4;
 			}
 			
-			if( GameParams.gameType == GameType.ScoreAttack && isHiscore != 0 )
+			if( GameParams.gameType == GameType.ScoreAttack && beatenHiscore != 0 )
 			{
 				// The high score badge grows in over the first 4 seconds and shrinks back between
 				// 4 and 8 seconds.
@@ -2419,7 +2419,7 @@ namespace Ingots {
 					} else if (target is GameScene.MakeRingsTarget) {
 						var makeRingsTarget	= (GameScene.MakeRingsTarget)target;
 						string ringsNeeded	= "";
-						bool includeLine	= false;
+						bool multipleRings	= false;
 						if( makeRingsTarget.needBronzeRing )
 						{
 							ringsNeeded	+= "[BRONZE]";
@@ -2429,7 +2429,7 @@ namespace Ingots {
 							if( makeRingsTarget.needBronzeRing )
 							{
 								ringsNeeded	+= " ";
-								includeLine	= true;
+								multipleRings	= true;
 							}
 							ringsNeeded	+= "[SILVER]";
 						}
@@ -2438,12 +2438,12 @@ namespace Ingots {
 							if( makeRingsTarget.needBronzeRing || makeRingsTarget.needSilverRing )
 							{
 								ringsNeeded	+= " ";
-								includeLine	= true;
+								multipleRings	= true;
 							}
 							ringsNeeded	+= "[GOLD]";
 						}
 						
-						targetStr	= string.Format( PSSCommon.LocalisationManager.Translate( includeLine ? "%OBJECTIVE_RING2_SHORT%" : "%OBJECTIVE_RING1_SHORT%"), ringsNeeded);
+						targetStr	= string.Format( PSSCommon.LocalisationManager.Translate( multipleRings ? "%OBJECTIVE_RING2_SHORT%" : "%OBJECTIVE_RING1_SHORT%"), ringsNeeded);
 					} else if (target is GameScene.MinRemovableSizeTarget) {
 						targetStr	= string.Format( PSSCommon.LocalisationManager.Translate("%OBJECTIVE_MINSIZE_SHORT%"), ((GameScene.MinRemovableSizeTarget)target).minSize);
 					} else if (target is GameScene.OnlyRemoveHallmarksTarget) {
@@ -2454,7 +2454,7 @@ namespace Ingots {
 						targetStr	= "Unknown target type";
 					}
 					
-					float alphaScale	= 1;
+					float textScale	= 1;
 					
 					int	alpha255	= 0xFF;
 					
@@ -2560,8 +2560,8 @@ namespace Ingots {
 						
 						optionalBonusCol	= (optionalBonusCol&0xFFFFFF)|((uint)(optionalBonusAlpha)<<24);
 						
-						var	optionalBonusExtents	= titleFont.GetTextExtents( optionalBonus, targetScale*alphaScale, aspect );
-						titleFont.DrawText(optionalBonus, (DisplayManager.MainDisplayWidth-optionalBonusExtents.X)*0.5f, targetY, 0.1f, optionalBonusCol, targetScale*alphaScale, aspect);
+						var	optionalBonusExtents	= titleFont.GetTextExtents( optionalBonus, targetScale*textScale, aspect );
+						titleFont.DrawText(optionalBonus, (DisplayManager.MainDisplayWidth-optionalBonusExtents.X)*0.5f, targetY, 0.1f, optionalBonusCol, targetScale*textScale, aspect);
 						
 						// During intro and outro, targets are laid out on their own offset and do
 						// not push down the shared text position.
@@ -2576,13 +2576,13 @@ namespace Ingots {
 					float	charOffsetX	= 0;
 					float	charOffsetY	= 0;
 					
-					var	lines	= UILabel.WordWrapText( targetStr, titleFont, targetScale*alphaScale, DisplayManager.MainDisplayWidth-16);
+					var	lines	= UILabel.WordWrapText( targetStr, titleFont, targetScale*textScale, DisplayManager.MainDisplayWidth-16);
 					float	totalY	= 0;
 					bool gotCharOffset = false;
 					foreach( string line in lines )
 					{
-						Vector2	lineExtents	= titleFont.GetTextExtents(line, targetScale*alphaScale, aspect);
-						titleFont.DrawText(line, (DisplayManager.MainDisplayWidth-lineExtents.X)*0.5f, targetY+totalY, 0.1f, targetCol, targetScale*alphaScale, aspect);
+						Vector2	lineExtents	= titleFont.GetTextExtents(line, targetScale*textScale, aspect);
+						titleFont.DrawText(line, (DisplayManager.MainDisplayWidth-lineExtents.X)*0.5f, targetY+totalY, 0.1f, targetCol, targetScale*textScale, aspect);
 						// get the first char offset to draw a fake font item later
 						if (!gotCharOffset) {
 							charOffsetX = (DisplayManager.MainDisplayWidth-lineExtents.X)*0.5f;
@@ -2605,9 +2605,9 @@ namespace Ingots {
 						stateAnimProg = Math.Min(Math.Max(stateAnimProg, 0.0f), 1.0f);
 						stateAnimProg = (float)(1 - Math.Cos(stateAnimProg * 3.14159f / 2.0f));
 						float scale = 1 + (1 - stateAnimProg) * 3;
-						Vector2	prevSize	= titleFont.GetTextExtents(achievedMarker, targetScale*alphaScale, aspect);
-						Vector2 newSize	= titleFont.GetTextExtents(achievedMarker, targetScale*alphaScale*scale, aspect);
-						titleFont.DrawText( achievedMarker, charOffsetX + (prevSize.X - newSize.X)*0.5f, charOffsetY + (prevSize.Y - newSize.Y)*0.5f, 0.1f, targetCol, targetScale*alphaScale*scale, aspect);
+						Vector2	prevSize	= titleFont.GetTextExtents(achievedMarker, targetScale*textScale, aspect);
+						Vector2 newSize	= titleFont.GetTextExtents(achievedMarker, targetScale*textScale*scale, aspect);
+						titleFont.DrawText( achievedMarker, charOffsetX + (prevSize.X - newSize.X)*0.5f, charOffsetY + (prevSize.Y - newSize.Y)*0.5f, 0.1f, targetCol, targetScale*textScale*scale, aspect);
 					}
 						
 					// Used next frame to size the dark band behind the top-of-screen text.
@@ -2627,7 +2627,7 @@ namespace Ingots {
 		/// </summary>
 		private int GetBeatenHiscore()
 		{
-			for (int i = 0; i < 10; i++) {
+			for (int i = 0; i < Settings.NumHiscores; i++) {
 				if( GameState.Current.scoreAttackHiscores[i].score < currentScore )
 				{
 					return GameState.Current.scoreAttackHiscores[i].score;
@@ -2658,8 +2658,8 @@ namespace Ingots {
 			StarburstPrim	= new HSPrimitive( VertexPCT.Format, HSPrimitive.PrimitiveType.TriangleStrip );
 			
 			int	numPoints		= 32;
-			var inside	= 0.0f;
-			var outside	= 0.5f;
+			var innerRadius	= 0.0f;
+			var outerRadius	= 0.5f;
 			uint col		= 0xFFFFFFFF;
 			
 			var	verts		= new VertexPCT[numPoints*2];
@@ -2671,15 +2671,15 @@ namespace Ingots {
 				// Dividing by numPoints-1 makes the last point land on the first to close the
 				// ring. With an inner radius of 0 the strip forms a filled disc of radius 0.5.
 				float	t	= (float)i / (float)(numPoints-1);
-				var inlerp	= (float)Math.Sin( t*Math.PI*2 );
-				var outlerp	= (float)Math.Cos( t*Math.PI*2 );
+				var dirX	= (float)Math.Sin( t*Math.PI*2 );
+				var dirY	= (float)Math.Cos( t*Math.PI*2 );
 				
-				verts[currentVert].Position		= new Vector3( inlerp*inside, outlerp*inside, 0 );
+				verts[currentVert].Position		= new Vector3( dirX*innerRadius, dirY*innerRadius, 0 );
 				verts[currentVert].Colour		= col;
 				verts[currentVert].TexCoords0	= new Vector2(verts[currentVert].Position.X + 0.5f, verts[currentVert].Position.Y + 0.5f);
 				currentVert++;
 				
-				verts[currentVert].Position		= new Vector3( inlerp*outside, outlerp*outside, 0 );
+				verts[currentVert].Position		= new Vector3( dirX*outerRadius, dirY*outerRadius, 0 );
 				verts[currentVert].Colour		= col;
 				verts[currentVert].TexCoords0	= new Vector2(verts[currentVert].Position.X + 0.5f, verts[currentVert].Position.Y + 0.5f);
 				currentVert++;
@@ -3039,23 +3039,23 @@ namespace Ingots {
 					{
 						GameScene.DontTouchBottomTarget dontTouchBottomTarget	= (GameScene.DontTouchBottomTarget)target;
 						
-						bool	check	= false;
+						bool	appliesToType	= false;
 						
 						switch( type )
 						{
 						case GameGrid.CellType.Bronze:
-							check	= dontTouchBottomTarget.applyToBronze;
+							appliesToType	= dontTouchBottomTarget.applyToBronze;
 							break;
 						case GameGrid.CellType.Silver:
-							check	= dontTouchBottomTarget.applyToSilver;
+							appliesToType	= dontTouchBottomTarget.applyToSilver;
 							break;
 						case GameGrid.CellType.Gold:
-							check	= dontTouchBottomTarget.applyToGold;
+							appliesToType	= dontTouchBottomTarget.applyToGold;
 							break;
 						}
 						
 						// Row 0 is the bottom row of the grid.
-						if( check && y == 0 )
+						if( appliesToType && y == 0 )
 						{
 							explodeBlock	= true;
 							target.failed	= true;
@@ -3068,10 +3068,7 @@ namespace Ingots {
 		
 		public void LoadStage( string filename, bool for_retry )
 		{
-			string[] lines;
-			lines = File.ReadAllLines(filename);
-			
-			LoadStage(lines, for_retry);
+			LoadStage(File.ReadAllLines(filename), for_retry);
 		}
 		
 		public void LoadStage( string[] lines, bool for_retry )
@@ -3319,7 +3316,7 @@ namespace Ingots {
 				var	line	= tileData[i];
 				
 				// Rows past the 80-row grid are skipped with a warning rather than written.
-				if( offset >= 80 )
+				if( offset >= GameGrid.gridHeight )
 				{
 					System.Console.WriteLine( "Warning: Stage layout is bigger than stage!" );
 					continue;
@@ -3327,7 +3324,7 @@ namespace Ingots {
 				
 				int	pos	= 0;
 				
-				for( int x = 0; x < 10; x++ )
+				for( int x = 0; x < GameGrid.gridWidth; x++ )
 				{
 					// Missing characters at the end of a short line count as empty cells.
 					char	c	= pos < line.Length ? line[pos++] : '.';
@@ -3357,25 +3354,25 @@ namespace Ingots {
 						// A '*' cell is followed by a three-digit X and a three-digit Y for its
 						// master cell. Y is relative to the first loaded row, so the master must
 						// already be in the grid, in a lower row or earlier in this row.
-						int slaveX	= int.Parse( "" + line[pos++] + line[pos++] + line[pos++] );
-						int slaveY	= int.Parse( "" + line[pos++] + line[pos++] + line[pos++] );
-						slaveY	+= baseOffset;
+						int masterX	= int.Parse( "" + line[pos++] + line[pos++] + line[pos++] );
+						int masterY	= int.Parse( "" + line[pos++] + line[pos++] + line[pos++] );
+						masterY	+= baseOffset;
 					
 						// A slave of a fixed solid cell becomes fixed solid itself rather than a
 						// slave.
-						if( grid.cells[slaveX,slaveY].type == GameGrid.CellType.SolidFixed )
+						if( grid.cells[masterX,masterY].type == GameGrid.CellType.SolidFixed )
 						{
 							grid.SetupCell( x, offset, GameGrid.CellType.SolidFixed );
 							break;
 						}
 					
-						grid.SetupSlaveCell( x, offset, slaveX, slaveY );
+						grid.SetupSlaveCell( x, offset, masterX, masterY );
 						// Grows the master's size to reach this slave. A slave two columns right
 						// and one row up of its master gives width 3 and height 2.
-						int	deltaX	= x-slaveX+1;
-						int	deltaY	= offset-slaveY+1;
-						grid.cells[slaveX,slaveY].width		= Math.Max( grid.cells[slaveX,slaveY].width, deltaX );
-						grid.cells[slaveX,slaveY].height	= Math.Max( grid.cells[slaveX,slaveY].height, deltaY );
+						int	deltaX	= x-masterX+1;
+						int	deltaY	= offset-masterY+1;
+						grid.cells[masterX,masterY].width		= Math.Max( grid.cells[masterX,masterY].width, deltaX );
+						grid.cells[masterX,masterY].height	= Math.Max( grid.cells[masterX,masterY].height, deltaY );
 						break;
 					}
 					case '!':
@@ -3442,14 +3439,14 @@ namespace Ingots {
 			
 			{
 				// Find stage extents
-				int	minX		= 10;
+				int	minX		= GameGrid.gridWidth;
 				int maxX		= 0;
 				
 				offset	= 0;
 				
-				for( ; offset < 80; offset++ )
+				for( ; offset < GameGrid.gridHeight; offset++ )
 				{
-					for( int x = 0; x < 10; x++ )
+					for( int x = 0; x < GameGrid.gridWidth; x++ )
 					{
 						if( grid.cells[x,offset].type != GameGrid.CellType.Empty )
 						{
@@ -3463,7 +3460,7 @@ namespace Ingots {
 							grid.cells[x,offset].special == GameGrid.CellSpecial.GravityRight )
 						{
 							minX	= 0;
-							maxX	= 9;
+							maxX	= GameGrid.gridWidth - 1;
 						}
 					}
 				}
