@@ -82,8 +82,6 @@ namespace Ingots
 				};
 				UIIngotsButton button_UnlockAll = new UIIngotsButton(content, Ingots.Assets.Common.ButtonTexture, Ingots.Assets.Common.ButtonPushedTexture, Ingots.Assets.Common.TitleFont, "Unlock all");
 				button_UnlockAll.activated += delegate(object sender, System.EventArgs e) {
-					// The loop bounds assume storyStage holds at least 50 entries and puzzleStage
-					// at least 30; smaller arrays throw at the first missing index.
 					for (int i = 0; i < Settings.NumStoryStages; i++)
 					{
 						GameState.Current.storyStage[i].unlockState = GameData.StageUnlockState.Unlocked;

@@ -57,8 +57,8 @@ namespace Ingots
 		}
 		
 		/// <summary>
-		/// Indices 0-29 are quest stages and 30-49 bonus vault stages; GetStage and the clear
-		/// checks hard-code these bounds.
+		/// Indices 0-29 are quest stages and 30-49 bonus vault stages; the clear checks hard-code
+		/// the split at 30.
 		/// </summary>
 		public StageData[] storyStage = new StageData[Settings.NumStoryStages];
 		/// <summary>
